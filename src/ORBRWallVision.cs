@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class ORBRWallVision : WallVisionTarget
+{
+    [Header("Comps")]
+    public SkinnedMeshRenderer body;
+    public Material materialToActivate;
+    public int bodyMatIndex;
+
+    [Header("Runtime")]
+    public Material originalBodyMaterial;
+
+    public override void ActivateWallVisionMat(bool shouldActivate)
+    {
+        body.allowOcclusionWhenDynamic = !shouldActivate;
+
+        if(shouldActivate)
+        {
+            originalBodyMaterial = body.materials[bodyMatIndex];
+            SetMaterialAtIndex(bodyMatIndex, materialToActivate);
+        }
+        else
+        {
+            SetMaterialAtIndex(bodyMatIndex, originalBodyMaterial);
+        }
+    }
+
+    void SetMaterialAtIndex(int index, Material newMat)
+    {
+        Material[] mats = body.materials;
+        mats[index] = newMat;
+        body.materials = mats;
+    }
+}
