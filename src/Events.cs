@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
-using DefaultNamespace;
-using Interactables;
 using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;

@@ -124,7 +124,7 @@ public class HostJoinController : MonoBehaviour
             maxPlayers = _maxPlayers,
             gameLengthInSeconds = GetGameLengthInSeconds(),
             allowInGameJoin = allowInGameJoin.isOn,
-            allowPowerUps = allowSpectatorsToggle.isOn,
+            allowPowerUps = allowPowerUps.isOn,
         };
 
         return settings;

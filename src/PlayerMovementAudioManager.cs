@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Unity.Netcode;
 using UnityEngine;
 using DG.Tweening;
-using UnityEngine.AI;
 
 public partial class PlayerMovementAudioManager : NetworkBehaviour
 {

@@ -10,8 +10,8 @@ public class PlayerNetworkStateManager : NetworkBehaviour
     public NetworkVariable<float> Speed = new NetworkVariable<float>(0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
 
     public PlayerType PlayerType => (PlayerType)playerSelectionIndex.Value;
-    public bool IsSpectator => playerSelectionIndex.Value == (int)PlayerType.Spectator;
-    public bool IsSmiler => playerSelectionIndex.Value == (int)PlayerType.Smiler;
+    public bool IsSpectator => playerSelectionIndex.Value == (int)PlayerType.SPECTATOR;
+    public bool IsSmiler => playerSelectionIndex.Value == (int)PlayerType.SMILER;
     public bool IsKillable()
     {
         return !(IsSpectator || IsSmiler);

@@ -35,6 +35,14 @@ public class PowerupBehaviour : NetworkBehaviour
         StartCoroutine(AnimateOut());
     }
 
+    [Rpc(SendTo.Everyone)]
+    public void SpawnNewPowerupRpc(PowerupType type)
+    {
+        powerupType = type;
+        powerupPrefabToSpawn = PowerupGameManager.instance.AquireCorrespondingPrefab(type);
+        StartCoroutine(StartAndAnimatePowerup());
+    }
+
     IEnumerator StartAndAnimatePowerup()
     {
         GameObject spawnedPowerup = Instantiate(powerupPrefabToSpawn, transform);
@@ -59,7 +67,7 @@ public class PowerupBehaviour : NetworkBehaviour
 
     public void OnTriggerEnter(Collider other)
     {
-        if (other.gameObject.GetComponent<PlayerMovement>() && IsCollidable == true)
+        if (IsServer && other.gameObject.GetComponent<PlayerMovement>() && IsCollidable == true)
         {
             GetComponent<CapsuleCollider>().enabled = false;
             HidePowerupRpc();

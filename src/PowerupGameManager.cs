@@ -54,8 +54,10 @@ public class PowerupGameManager : NetworkBehaviour
     private IEnumerator AutomaticPowerupSpawn()
     {
         // Runs until the component stops; every spawnEvery seconds it tries to spawn
-        // amountToSpawn.
+        // amountToSpawn. Both are taken from the host's burst settings before each wave.
         while (true) {
+            spawnEvery = ServerGameManager.Instance.powerupSpawnBurstEvery;
+            amountToSpawn = ServerGameManager.Instance.powerupSpawnBurstAmount;
             yield return new WaitForSeconds(spawnEvery);
             SpawnNewPowerUps(amountToSpawn);
         }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using Unity.Netcode;
+using Unity.Collections;
 
 public class ServerPlayerStatsController : NetworkBehaviour
 {

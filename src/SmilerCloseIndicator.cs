@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using COMMON.EventChannels;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Cinemachine;
 using UnityEngine;
 using Unity.Netcode;
-using Unity.Netcode.Components;
 using TMPro;
 using UnityEngine.InputSystem;
 
@@ -115,6 +114,7 @@ public class SpectateController : MonoBehaviour
 
         _spectacteVcam.LookAt = target;
         controlledFollowerInstnace.SetFollowTarget(target);
+        if (networkObj) spectateArrowUI.GetComponent<SpectatorUIButtons>().SetNewPlayerName(ServerPlayerStatsController.instance.ClientIdToNameAllCLients(networkObj.OwnerClientId));
     }
 
     public void DestroyProbe()

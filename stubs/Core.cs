@@ -269,6 +269,7 @@ namespace UnityEngine
     }
 
     public class YieldInstruction { }
+    public class AsyncOperation : YieldInstruction { public bool isDone => true; }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float s) { seconds = s; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
@@ -677,6 +678,11 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
+            if (owner.destroyed || !owner.gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
+                return null;
+            }
             var co = new Coroutine(owner, routine);
             coroutines.Add(co);
             Advance(co);
@@ -806,7 +812,12 @@ namespace UnityEngine.SceneManagement
             Engine.LevelLoaded();
             Engine.Deferred(builders[name]);
             hostSceneBuilt?.Invoke(name);
-            sceneLoaded?.Invoke(new Scene(name), LoadSceneMode.Single);
+            // Each listener runs on its own, so one that throws does not keep the others from hearing.
+            foreach (var d in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
+            {
+                try { ((UnityEngine.Events.UnityAction<Scene, LoadSceneMode>)d)(new Scene(name), LoadSceneMode.Single); }
+                catch (Exception e) { Engine.onScriptException(e); }
+            }
         }
 
         internal static void ProcessPending() { if (pending != null) LoadSceneNow(pending); }

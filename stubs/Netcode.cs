@@ -247,6 +247,9 @@ namespace Unity.Netcode
         internal NetworkSceneManager(NetworkManager nm) { this.nm = nm; }
         public delegate void OnEventCompletedDelegateHandler(string sceneName, LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut);
         public event OnEventCompletedDelegateHandler OnLoadEventCompleted;
+        public delegate void OnLoadDelegateHandler(ulong clientId, string sceneName, LoadSceneMode loadSceneMode, AsyncOperation asyncOperation);
+        /// <summary>Raised when a scene load starts, before the current scene goes away.</summary>
+        public event OnLoadDelegateHandler OnLoad;
         string loading;
 
         /// <summary>Server only: every peer goes to the scene; its in-scene network objects spawn once loaded.</summary>
@@ -255,6 +258,7 @@ namespace Unity.Netcode
             if (!nm.IsServer) return SceneEventProgressStatus.ServerOnlyAction;
             loading = name;
             SceneManager.LoadScene(name, mode);
+            foreach (var id in nm.ConnectedClients.Keys.ToList()) OnLoad?.Invoke(id, name, mode, new AsyncOperation());
             return SceneEventProgressStatus.Started;
         }
 
@@ -270,6 +274,7 @@ namespace Unity.Netcode
     public class NetworkManager : MonoBehaviour
     {
         public static NetworkManager Singleton { get; private set; }
+        public const ulong ServerClientId = 0;
         public NetworkConfig NetworkConfig = new();
         public NetworkSceneManager SceneManager { get; private set; }
         public NetworkTickSystem NetworkTickSystem { get; } = new();
