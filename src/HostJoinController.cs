@@ -57,6 +57,21 @@ public class HostJoinController : MonoBehaviour
     private TMP_InputField serverPort;
 
 
+    /// <summary>
+    /// The Host button: the host form becomes the game's settings.
+    /// </summary>
+    public void HostGame() => SharedEvents.instance.Hosting(GatherHostSettings());
+
+    /// <summary>
+    /// The Join button: the join form is sent as a connection request, or the bad address is shown.
+    /// </summary>
+    public void JoinGame()
+    {
+        string error = GetConnectionData(out ClientConnectionData? connectionData);
+        if (error != null) ErrorLoggingSystem.Instance.AppendErrorMessage("Invalid address - " + error);
+        else SharedEvents.instance.Connecting(connectionData.Value);
+    }
+
     //Returns error message if data is incorrect.
     public string GetConnectionData(out ClientConnectionData? connectionData)
     {

@@ -148,9 +148,10 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
+            // The object itself is always searched; its children only while active, unless asked.
             void Walk(GameObject g)
             {
-                if (!includeInactive && !g.activeInHierarchy && !g.IsTemplate) return;
+                if (g != this && !includeInactive && !g.activeInHierarchy && !g.IsTemplate) return;
                 list.AddRange(g.GetComponents<T>());
                 foreach (var ch in g.transform.children.ToArray()) Walk(ch.gameObject);
             }
@@ -393,7 +394,7 @@ namespace UnityEngine
             ForEachLive("LateUpdate", true);
             RunCoroutines(true);
             FlushDestroy();
-            SceneManager.ProcessPending();
+            Safe(SceneManager.ProcessPending);
             FlushDestroy();
             Safe(() => OnEndOfFrame?.Invoke());
             Input.EndFrame();
@@ -625,7 +626,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (var k = t; k != null && k != typeof(MonoBehaviour) && k != typeof(Behaviour) && k != typeof(Component) && k != typeof(Object); k = k.BaseType)
                 foreach (var fi in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!fi.IsInitOnly && !fi.IsNotSerialized && (fi.IsPublic || fi.IsDefined(typeof(SerializeField))) && Copyable(fi.FieldType)) list.Add(fi);
+                    if (!fi.IsInitOnly && !fi.IsDefined(typeof(NonSerializedAttribute)) && (fi.IsPublic || fi.IsDefined(typeof(SerializeField))) && Copyable(fi.FieldType)) list.Add(fi);
             return fieldCache[t] = list.ToArray();
         }
 

@@ -128,9 +128,19 @@ namespace UnityEngine.InputSystem
             bool changed = !Equals(nv, value);
             value = nv;
             var ctx = new CallbackContext(this);
-            if (!was && now) { phase = InputActionPhase.Started; started?.Invoke(ctx); phase = InputActionPhase.Performed; performed?.Invoke(ctx); }
-            else if (was && now && changed && !IsButtonLike) { phase = InputActionPhase.Performed; performed?.Invoke(ctx); }
-            else if (was && !now) { phase = InputActionPhase.Canceled; canceled?.Invoke(ctx); phase = InputActionPhase.Waiting; }
+            if (!was && now) { phase = InputActionPhase.Started; Raise(started, ctx); phase = InputActionPhase.Performed; Raise(performed, ctx); }
+            else if (was && now && changed && !IsButtonLike) { phase = InputActionPhase.Performed; Raise(performed, ctx); }
+            else if (was && !now) { phase = InputActionPhase.Canceled; Raise(canceled, ctx); phase = InputActionPhase.Waiting; }
+        }
+
+        // As the input system does, an exception in one callback is reported and the others still run.
+        static void Raise(Action<CallbackContext> handlers, CallbackContext ctx)
+        {
+            foreach (var d in handlers?.GetInvocationList() ?? new Delegate[0])
+            {
+                try { ((Action<CallbackContext>)d)(ctx); }
+                catch (Exception e) { Engine.onScriptException(e); }
+            }
         }
     }
 

@@ -24,7 +24,7 @@ namespace UnityEngine
 
     public abstract class Collider : Component
     {
-        bool _enabled = true;
+        [SerializeField] bool _enabled = true;
         public bool enabled { get => _enabled; set => _enabled = value; }
         public bool isTrigger;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -98,8 +98,26 @@ namespace UnityEngine
         static IEnumerable<Collider> All(int mask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Object.FindObjectsOfType<Collider>().Where(c => c.Live && ((1 << c.gameObject.layer) & mask) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore));
 
-        static bool Overlap((Vector3 min, Vector3 max) a, (Vector3 min, Vector3 max) b) =>
-            a.min.x <= b.max.x && a.max.x >= b.min.x && a.min.y <= b.max.y && a.max.y >= b.min.y && a.min.z <= b.max.z && a.max.z >= b.min.z;
+        static bool Overlap((Vector3 min, Vector3 max) a, (Vector3 min, Vector3 max) b, float pad = 0) =>
+            a.min.x < b.max.x + pad && a.max.x > b.min.x - pad && a.min.y < b.max.y + pad && a.max.y > b.min.y - pad && a.min.z < b.max.z + pad && a.max.z > b.min.z - pad;
+
+        /// <summary>Touching counts as contact for the enter and exit messages.</summary>
+        const float ContactPad = 0.02f;
+
+        static bool Solid(Collider c) => c.Live && !c.isTrigger;
+
+        /// <summary>Whether the body's solid colliders would newly overlap a static solid collider after the move.</summary>
+        static bool Blocked(Rigidbody rb, Vector3 move, List<Collider> statics)
+        {
+            foreach (var own in rb.GetComponentsInChildren<Collider>().Where(Solid))
+            {
+                var now = own.Bounds;
+                var before = (now.min - move, now.max - move);
+                foreach (var other in statics)
+                    if (!ignored.Contains((own, other)) && Overlap(now, other.Bounds) && !Overlap(before, other.Bounds)) return true;
+            }
+            return false;
+        }
 
         static float SqDist(Vector3 p, (Vector3 min, Vector3 max) b)
         {
@@ -116,7 +134,7 @@ namespace UnityEngine
             All(mask, q).Where(c => SqDist(p, c.Bounds) <= r * r).ToArray();
         public static bool CheckSphere(Vector3 p, float r, int mask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(p, r, mask, q).Length > 0;
         public static bool CheckBox(Vector3 c, Vector3 half, Quaternion rot, int mask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            All(mask, q).Any(x => Overlap((c - half, c + half), x.Bounds));
+            All(mask, q).Any(x => Overlap((c - half, c + half), x.Bounds, 1e-4f));
 
         static bool RayBox(Vector3 o, Vector3 d, (Vector3 min, Vector3 max) b, out float t)
         {
@@ -167,9 +185,19 @@ namespace UnityEngine
         /// <summary>One fixed step: bodies move by their velocity, then overlaps are compared with the last step.</summary>
         static void Step()
         {
+            // Bodies move axis by axis and stop where they would enter a static solid collider.
+            var statics = Object.FindObjectsOfType<Collider>().Where(c => Solid(c) && c.attachedRigidbody == null).ToList();
             foreach (var rb in Object.FindObjectsOfType<Rigidbody>())
-                if (!rb.isKinematic && (rb.constraints & RigidbodyConstraints.FreezePosition) != RigidbodyConstraints.FreezePosition)
-                    rb.transform.position += rb.velocity * Time.fixedDeltaTime;
+            {
+                if (rb.isKinematic || (rb.constraints & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition) continue;
+                var step = rb.velocity * Time.fixedDeltaTime;
+                foreach (var axis in new[] { new Vector3(step.x, 0, 0), new Vector3(0, step.y, 0), new Vector3(0, 0, step.z) })
+                {
+                    if (axis == Vector3.zero) continue;
+                    rb.transform.position += axis;
+                    if (Blocked(rb, axis, statics)) rb.transform.position -= axis;
+                }
+            }
 
             var cols = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToList();
             var now = new HashSet<(Collider, Collider)>();
@@ -179,7 +207,7 @@ namespace UnityEngine
                     var a = cols[i]; var b = cols[j];
                     if (a.attachedRigidbody == null && b.attachedRigidbody == null) continue;
                     if (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody) continue;
-                    if (Overlap(a.Bounds, b.Bounds)) now.Add((a, b));
+                    if (Overlap(a.Bounds, b.Bounds, ContactPad)) now.Add((a, b));
                 }
             foreach (var p in now.Where(p => !touching.Contains(p)).ToList()) Message(p, "Enter");
             foreach (var p in touching.Where(p => !now.Contains(p) && p.Item1 && p.Item2).ToList()) Message(p, "Exit");

@@ -43,7 +43,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material[] shared = { new Material("Default") };
+        [SerializeField] Material[] shared = { new Material("Default") };
         bool instanced;
         public bool enabled = true;
         public bool allowOcclusionWhenDynamic = true;
