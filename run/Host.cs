@@ -25,7 +25,7 @@ public class Host
     string lastEnd = "";
 
     public const string Usage =
-        "host lines: /hold <control> <seconds> | /press <control> | /move <x> <y> | /look <x> <y> | /click <button> | " +
+        "host lines: /hold <control> <seconds> | /press <control> | /move <x> <y> | /look <dx> <dy> (one frame) | /click <button> | " +
         "/type <field> <text> | /toggle <toggle> <0|1> | /select <dropdown> <index> | /join <name> <character 0-4> [look r,g,b] | " +
         "/leave <client id> | /wait <seconds> | /scroll <amount> | /drag <dx> <dy> | /upnp <port> | /screen";
 
@@ -92,7 +92,10 @@ public class Host
                     InputSystemHost.Set("<Gamepad>/leftStick", new Vector2(F(a[1]), F(a[2])));
                     break;
                 case "look":
+                    // A mouse movement lasts one frame, as a real one does.
                     InputSystemHost.Set("<Mouse>/delta", new Vector2(F(a[1]), F(a[2])));
+                    Engine.Step(FrameTime);
+                    InputSystemHost.Set("<Mouse>/delta", Vector2.zero);
                     break;
                 case "click":
                     Named<Button>(a[1]).Click();

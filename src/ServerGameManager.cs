@@ -39,7 +39,7 @@ public class ServerGameManager : NetworkBehaviour
     [Header("Places")]
     [SerializeField] private Vector3 playerSpawnPosition = new Vector3(0, 3f, 0);
     [SerializeField] private Vector3 mainRoomPosition = new Vector3(0, 3f, 0);
-    [SerializeField] private Vector3 middleRoomKeyPosition = new Vector3(0, 1f, 0);
+    [SerializeField] private Vector3 middleRoomKeyPosition = new Vector3(0, 1f, 2f);
     [SerializeField] private float relocatedKeySpacing = 0.5f;
 
     [Header("End of round")]

@@ -645,6 +645,7 @@ namespace UnityEngine
         static bool Copyable(Type t)
         {
             if (t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Unity.Netcode.NetworkVariableBase).IsAssignableFrom(t)) return true;
             if (t.IsArray) return Copyable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Copyable(t.GetGenericArguments()[0]);
             if (typeof(Events.UnityEventBase).IsAssignableFrom(t)) return true;

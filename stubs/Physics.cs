@@ -112,9 +112,12 @@ namespace UnityEngine
             foreach (var own in rb.GetComponentsInChildren<Collider>().Where(Solid))
             {
                 var now = own.Bounds;
-                var before = (now.min - move, now.max - move);
+                var before = (min: now.min - move, max: now.max - move);
+                // The swept box keeps a fast body from passing through a thin collider in one step.
+                var swept = (new Vector3(MathF.Min(now.min.x, before.min.x), MathF.Min(now.min.y, before.min.y), MathF.Min(now.min.z, before.min.z)),
+                             new Vector3(MathF.Max(now.max.x, before.max.x), MathF.Max(now.max.y, before.max.y), MathF.Max(now.max.z, before.max.z)));
                 foreach (var other in statics)
-                    if (!ignored.Contains((own, other)) && Overlap(now, other.Bounds) && !Overlap(before, other.Bounds)) return true;
+                    if (!ignored.Contains((own, other)) && Overlap(swept, other.Bounds) && !Overlap(before, other.Bounds)) return true;
             }
             return false;
         }
@@ -194,8 +197,18 @@ namespace UnityEngine
                 foreach (var axis in new[] { new Vector3(step.x, 0, 0), new Vector3(0, step.y, 0), new Vector3(0, 0, step.z) })
                 {
                     if (axis == Vector3.zero) continue;
-                    rb.transform.position += axis;
-                    if (Blocked(rb, axis, statics)) rb.transform.position -= axis;
+                    var start = rb.transform.position;
+                    rb.transform.position = start + axis;
+                    if (!Blocked(rb, axis, statics)) continue;
+                    // Blocked: the body goes as far as it can, up to contact.
+                    float lo = 0, hi = 1;
+                    for (int i = 0; i < 12; i++)
+                    {
+                        float mid = (lo + hi) / 2;
+                        rb.transform.position = start + axis * mid;
+                        if (Blocked(rb, axis * mid, statics)) hi = mid; else lo = mid;
+                    }
+                    rb.transform.position = start + axis * lo;
                 }
             }
 
