@@ -407,7 +407,9 @@ public class ServerGameManager : NetworkBehaviour
         yield return new WaitForSeconds(endAnimationTime);
         RespawnDeadPlayers();
         SetInvinciblity(true);
-        keysFound.Clear();
+        // The key bar treats every list event as a found key, so the list is only cleared while the
+        // bar still has its slots; ResetKeyUIRpc then removes them.
+        if (keysFound.Count > 0) keysFound.Clear();
         totalKeys.Value = 0;
         spawnedKeyObjects.Clear();
         ResetKeyUIRpc();
