@@ -398,6 +398,7 @@ public class JobTests : GameTest
         Assert.NotNull(probe);
         Assert.Equal(Player(bob).transform, probe.Get<CinemachineVirtualCamera>("_spectacteVcam").LookAt);
         Assert.Equal("Bob", probe.Get<GameObject>("spectateArrowUI").GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal(Player(bob).transform.position, probe.Get<FollowTarget>("controlledFollowerInstnace").transform.position);
         Assert.Equal(RigidbodyConstraints.FreezeAll, Local.GetComponent<Rigidbody>().constraints);
         Line("respawn");
         Wait(0.2f);
@@ -452,12 +453,9 @@ public class JobTests : GameTest
         Line("start");
         Wait(65.2f);
         Assert.Equal("08:55", TimerManager.instance.Get<TMP_Text>("timerText").text);
-        var sync = ServerGameManager.Instance.GetComponent<ServerTimeSynchronizer>();
-        sync.SynchronizeTimeRpc(0);
         Join("Late", 0);
-        Assert.Equal(0, sync.CurrentStartTime);
-        Wait(0.1f);
-        Assert.StartsWith("08:5", TimerManager.instance.Get<TMP_Text>("timerText").text);
+        Wait(1f);
+        Assert.Equal("08:54", TimerManager.instance.Get<TMP_Text>("timerText").text);
     }
 
     [Fact]
@@ -548,7 +546,9 @@ public class JobTests : GameTest
         Line("showfps 1");
         Wait(1f);
         Assert.True(int.Parse(Find<Text>("fpsText").text) > 50);
-        Assert.Matches("^Waiting\\.{0,3}$", Find<TMP_Text>("LoadingLabel").text);
+        var seen = new System.Collections.Generic.HashSet<string>();
+        for (int i = 0; i < 30; i++) { Wait(1f / 60); seen.Add(Find<TMP_Text>("LoadingLabel").text); }
+        Assert.Equal(new[] { "Waiting", "Waiting.", "Waiting..", "Waiting..." }, seen.OrderBy(t => t.Length));
         var shots = Directory.Exists("Assets/Screenshots") ? Directory.GetFiles("Assets/Screenshots").Length : 0;
         Line("/press p");
         Assert.Equal(shots + 1, Directory.GetFiles("Assets/Screenshots").Length);
