@@ -51,7 +51,6 @@ namespace UnityEngine
             if (t > 0) Engine.Schedule(t, () => Destroy(obj));
             else Engine.QueueDestroy(obj);
         }
-        public static void DestroyImmediate(Object obj) { if (Alive(obj)) Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -273,7 +272,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction { public bool isDone => true; }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float s) { seconds = s; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -303,7 +301,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopCoroutines(this, c => c == routine); }
         public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
         public void Invoke(string methodName, float time) => Engine.Schedule(time, () => Engine.Call(this, methodName), this);
-        public void CancelInvoke() => Engine.CancelInvokes(this);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -776,7 +773,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; }
         public Scene(string n) { name = n; }
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
@@ -794,7 +790,6 @@ namespace UnityEngine.SceneManagement
         internal static void ResetHost() { builders.Clear(); active = ""; pending = null; sceneLoaded = null; hostSceneBuilt = null; }
 
         public static Scene GetActiveScene() => new Scene(active);
-        public static int sceneCount => 1;
 
         /// <summary>Loads at the end of this frame, destroying what DontDestroyOnLoad did not keep.</summary>
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);

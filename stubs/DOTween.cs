@@ -17,7 +17,6 @@ namespace DG.Tweening
         internal Ease ease = Ease.Linear;
         public TweenCallback onComplete;
         public bool IsComplete { get; private set; }
-        public bool IsActive() => !IsComplete && !killed;
         internal bool killed;
         protected abstract void Apply(float t);
         internal void Tick(float dt)
@@ -85,7 +84,6 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-        public static T OnComplete<T>(this T t, TweenCallback cb) where T : Tween { t.onComplete = cb; return t; }
         /// <summary>Waits in a coroutine until the tween has completed or was killed.</summary>
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitUntil(() => t.IsComplete || t.killed);
 

@@ -20,24 +20,22 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new(), down = new(), up = new();
+        static readonly HashSet<KeyCode> held = new(), down = new();
         static Touch[] touches = new Touch[0];
         public static Vector2 mouseScrollDelta { get; private set; }
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int i) => touches[i];
-        public static Vector3 mousePosition;
 
         /// <summary>Host side: the key goes down for the next frame and stays held until released.</summary>
         public static void PressKey(KeyCode k) { if (held.Add(k)) down.Add(k); }
-        public static void ReleaseKey(KeyCode k) { if (held.Remove(k)) up.Add(k); }
+        public static void ReleaseKey(KeyCode k) => held.Remove(k);
         /// <summary>Host side: a wheel movement during the next frame.</summary>
         public static void Scroll(Vector2 d) => mouseScrollDelta = d;
         /// <summary>Host side: the touches of the next frame.</summary>
         public static void SetTouches(params Touch[] t) => touches = t;
-        internal static void EndFrame() { down.Clear(); up.Clear(); mouseScrollDelta = Vector2.zero; }
+        internal static void EndFrame() { down.Clear(); mouseScrollDelta = Vector2.zero; }
         internal static void ResetHost() { held.Clear(); EndFrame(); touches = new Touch[0]; }
     }
 }

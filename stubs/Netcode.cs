@@ -51,7 +51,6 @@ namespace Unity.Netcode
     }
     public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
     public struct ClientRpcParams { public ClientRpcSendParams Send; }
-    public struct ServerRpcParams { }
 
     public enum NetworkVariableReadPermission { Everyone, Owner }
     public enum NetworkVariableWritePermission { Server, Owner }
@@ -202,12 +201,9 @@ namespace Unity.Netcode
         }
         void Raise(NetworkListEvent<T>.EventType t, T v, int i, T prev = default) => OnListChanged?.Invoke(new NetworkListEvent<T> { Type = t, Value = v, Index = i, PreviousValue = prev });
         public void Add(T v) { list.Add(v); Raise(NetworkListEvent<T>.EventType.Add, v, list.Count - 1); }
-        public void Insert(int i, T v) { list.Insert(i, v); Raise(NetworkListEvent<T>.EventType.Insert, v, i); }
         public void RemoveAt(int i) { var v = list[i]; list.RemoveAt(i); Raise(NetworkListEvent<T>.EventType.RemoveAt, v, i); }
         public bool Remove(T v) { int i = list.IndexOf(v); if (i < 0) return false; list.RemoveAt(i); Raise(NetworkListEvent<T>.EventType.Remove, v, i); return true; }
         public void Clear() { list.Clear(); Raise(NetworkListEvent<T>.EventType.Clear, default, -1); }
-        public bool Contains(T v) => list.Contains(v);
-        public int IndexOf(T v) => list.IndexOf(v);
         public IEnumerator<T> GetEnumerator() => list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
     }
@@ -287,8 +283,6 @@ namespace Unity.Netcode
         public ulong LocalClientId { get; private set; }
         public string DisconnectReason { get; private set; } = "";
         public readonly Dictionary<ulong, NetworkClient> ConnectedClients = new();
-        public IReadOnlyList<ulong> ConnectedClientsIds => ConnectedClients.Keys.ToList();
-        public IReadOnlyList<NetworkClient> ConnectedClientsList => ConnectedClients.Values.ToList();
         public NetworkClient LocalClient => ConnectedClients.TryGetValue(LocalClientId, out var c) ? c : localPending;
         NetworkClient localPending = new();
 
@@ -350,8 +344,6 @@ namespace Unity.Netcode
             RequestApproval(0, NetworkConfig.ConnectionData);
             return true;
         }
-
-        public bool StartServer() { Debug.LogWarning("Dedicated server is not supported here"); return false; }
 
         public bool StartClient()
         {
@@ -480,7 +472,6 @@ namespace Unity.Netcode
         public bool? IsSceneObject { get; internal set; }
         public bool DestroyWithScene { get; set; }
         public bool IsOwner => NetworkManager.Singleton != null && OwnerClientId == NetworkManager.Singleton.LocalClientId;
-        public bool IsOwnedByServer => OwnerClientId == 0;
 
         public void Spawn(bool destroyWithScene = false) => SpawnInternal(0, false, destroyWithScene);
         public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId, false, destroyWithScene);
@@ -499,8 +490,6 @@ namespace Unity.Netcode
             if (!destroyWithScene && transform.parent == null) DontDestroyOnLoad(gameObject);
             foreach (var b in Behaviours()) b.InvokeSpawn();
         }
-
-        public void ChangeOwnership(ulong clientId) => OwnerClientId = clientId;
 
         IEnumerable<NetworkBehaviour> Behaviours() => GetComponentsInChildren<NetworkBehaviour>(true).Where(b => b.NetworkObject == this).ToList();
 
@@ -531,7 +520,6 @@ namespace Unity.Netcode
             return true;
         }
         public bool TrySetParent(NetworkObject parent, bool worldPositionStays = true) => TrySetParent(parent ? parent.transform : null, worldPositionStays);
-        public bool TryRemoveParent(bool worldPositionStays = true) => TrySetParent((Transform)null, worldPositionStays);
 
         internal static void TransformParentChanged(Transform t)
         {
@@ -564,7 +552,6 @@ namespace Unity.Netcode
         public bool IsSpawned { get; private set; }
         public ulong OwnerClientId => NetworkObject ? NetworkObject.OwnerClientId : 0;
         public ulong NetworkObjectId => NetworkObject ? NetworkObject.NetworkObjectId : 0;
-        public bool IsLocalPlayer => NetworkObject != null && NetworkObject.IsPlayerObject && IsOwner;
 
         public virtual void OnNetworkSpawn() { }
         public virtual void OnNetworkDespawn() { }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public bool useGravity = true;
         public float mass = 1;
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
     }
 
     public abstract class Collider : Component

@@ -36,8 +36,6 @@ namespace UnityEngine
     }
 
     public class Mesh : Object { }
-    public class Texture : Object { }
-    public class Texture2D : Texture { }
     public class Sprite : Object { /// <summary>Host side: a blank placeholder sprite.</summary>
         public static Sprite Blank(string name) => new Sprite { name = name }; }
 
@@ -57,7 +55,6 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
-    public class MeshFilter : Component { public Mesh mesh; }
 
     public class LineRenderer : Renderer
     {
@@ -85,7 +82,6 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour { public Camera worldCamera; public float planeDistance = 100; public int sortingOrder; public RenderMode renderMode; }
-    public class CanvasGroup : Behaviour { public float alpha = 1; public bool interactable = true, blocksRaycasts = true; }
 
     public struct AnimatorStateInfo { public float normalizedTime; public float length; }
 
@@ -99,16 +95,12 @@ namespace UnityEngine
         public static int StringToHash(string n) => Shader.PropertyToID("anim:" + n);
         public void SetFloat(int id, float v) => parameters[id] = v;
         public void SetFloat(string n, float v) => SetFloat(StringToHash(n), v);
-        public float GetFloat(int id) => parameters.TryGetValue(id, out var v) ? (float)v : 0;
         public void SetBool(int id, bool v) => parameters[id] = v;
         public void SetBool(string n, bool v) => SetBool(StringToHash(n), v);
-        public bool GetBool(int id) => parameters.TryGetValue(id, out var v) && (bool)v;
-        public void SetInteger(int id, int v) => parameters[id] = v;
         public void SetTrigger(int id) { parameters[id] = true; stateStart = Time.time; }
         public void SetTrigger(string n) => SetTrigger(StringToHash(n));
         /// <summary>Host side: whether the trigger was set (it stays set, as no state machine consumes it here).</summary>
         public bool IsTriggerSet(int id) => parameters.TryGetValue(id, out var v) && v is bool b && b;
-        public void ResetTrigger(int id) => parameters[id] = false;
         public float GetLayerWeight(int layer) => layers.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
         public void SetLayerWeight(int layer, float w) => layers[layer] = w;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new() { normalizedTime = (Time.time - stateStart) / clipLength, length = clipLength };
@@ -172,7 +164,6 @@ namespace UnityEngine
         public static int targetFrameRate = -1;
         public static bool isPlaying = true;
         public static string persistentDataPath => Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(Path.GetTempPath(), "backrooms-game");
-        public static void Quit() { }
     }
 
     public static class QualitySettings
@@ -237,7 +228,6 @@ namespace UnityEngine.VFX
         public void Play() => playing = true;
         public void Stop() => playing = false;
         public void SetGradient(string n, Gradient g) => gradients[n] = g;
-        public Gradient GetGradient(string n) => gradients.TryGetValue(n, out var g) ? g : null;
     }
 }
 

@@ -23,7 +23,6 @@ namespace UnityEngine.Events
 
         /// <summary>Host side: a listener set in the inspector; Instantiate points it at the copy.</summary>
         public void AddPersistentListener(Object target, string method) => persistent.Add((target, method));
-        public int GetPersistentEventCount() => persistent.Count;
 
         internal UnityEventBase CloneRemapped(Func<Object, Object> remap)
         {
@@ -96,7 +95,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData e); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData e); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData e); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData e); }
 }
 
 namespace UnityEngine.UI
@@ -108,8 +106,7 @@ namespace UnityEngine.UI
         public virtual Material material { get => _material ??= new Material("UIDefault"); set => _material = value; }
     }
     public class MaskableGraphic : Graphic { }
-    public class Image : MaskableGraphic { public Sprite sprite; public float fillAmount = 1; }
-    public class RawImage : MaskableGraphic { }
+    public class Image : MaskableGraphic { public Sprite sprite; }
     public class Text : MaskableGraphic { public string text = ""; }
 
     public class Selectable : EventSystems.UIBehaviour { public bool interactable = true; }
@@ -131,14 +128,6 @@ namespace UnityEngine.UI
         public void SetIsOnWithoutNotify(bool v) => m_IsOn = v;
     }
 
-    public class Slider : Selectable
-    {
-        public UnityEvent<float> onValueChanged = new();
-        [SerializeField] float m_Value;
-        public float minValue, maxValue = 1;
-        public float value { get => m_Value; set { if (m_Value == value) return; m_Value = value; onValueChanged.Invoke(value); } }
-    }
-
     public class ScrollRect : EventSystems.UIBehaviour
     {
         public RectTransform content;
@@ -158,15 +147,12 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new();
-        public SubmitEvent onSubmit = new();
         public OnChangeEvent onValueChanged = new();
         [SerializeField] string m_Text = "";
         public string text { get => m_Text; set { value ??= ""; if (m_Text == value) return; m_Text = value; onValueChanged.Invoke(value); } }
         public void SetTextWithoutNotify(string v) => m_Text = v ?? "";
         /// <summary>Host side: the user typed this and left the field.</summary>
         public void TypeAndEndEdit(string v) { text = v; onEndEdit.Invoke(m_Text); }
-        public void ActivateInputField() { }
-        public void Select() { }
     }
 
     public class TMP_Dropdown : UnityEngine.UI.Selectable
@@ -182,7 +168,5 @@ namespace TMPro
             set { int v = options.Count == 0 ? value : Math.Clamp(value, 0, options.Count - 1); if (m_Value == v) return; m_Value = v; onValueChanged.Invoke(v); }
         }
         public void SetValueWithoutNotify(int v) => m_Value = v;
-        public void AddOptions(List<string> names) => options.AddRange(names.Select(n => new OptionData(n)));
-        public void ClearOptions() => options.Clear();
     }
 }
