@@ -110,7 +110,9 @@ public class Host
                     Named<TMP_Dropdown>(a[1]).value = int.Parse(a[2]);
                     break;
                 case "join":
-                    write("[host] remote player " + RemoteJoin(a[1], int.Parse(a[2]), a.Length > 3 ? ParseColor(a[3]) : null) + " asks to join as " + a[1]);
+                    Watch(NetworkManager.Singleton);
+                    write("[host] " + a[1] + " asks to join with character " + a[2]);
+                    RemoteJoin(a[1], int.Parse(a[2]), a.Length > 3 ? ParseColor(a[3]) : null);
                     break;
                 case "leave":
                     NetworkManager.Singleton.RemotePlayerLeave(ulong.Parse(a[1]));
@@ -139,6 +141,17 @@ public class Host
         {
             write("[host] " + (e is IndexOutOfRangeException || e is FormatException ? "missing or bad value" : e.Message) + ". " + Usage);
         }
+    }
+
+    NetworkManager watched;
+
+    /// <summary>Reports what became of the remote players' requests.</summary>
+    void Watch(NetworkManager manager)
+    {
+        if (watched == manager) return;
+        watched = manager;
+        manager.RemotePlayerRefused += (id, reason) => write("[host] remote player " + id + " was refused: " + reason);
+        manager.OnClientConnectedCallback += id => { if (id != manager.LocalClientId) write("[host] remote player " + id + " joined"); };
     }
 
     static void Hold(string control, float seconds)

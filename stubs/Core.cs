@@ -577,7 +577,6 @@ namespace UnityEngine
                 else copy.sceneName = SceneManager.GetActiveScene().name;
                 if (pos.HasValue) copy.transform.position = pos.Value;
                 if (rot.HasValue) copy.transform.rotation = rot.Value;
-                if (parent == null && !pos.HasValue) { copy.transform.localPosition = srcGo.transform.localPosition; }
                 copy.name = srcGo.name + "(Clone)";
             });
             return original is GameObject ? copy : map[original];

@@ -213,7 +213,7 @@ public class JobTests : GameTest
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<SafeArea>());
         Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<PowerupBehaviour>().Count(p => p.GetComponent<CapsuleCollider>().enabled));
         Assert.False(ServerGameManager.Instance.playersInvincible.Value || ServerGameManager.Instance.playerMinimapState.Value);
-        Line("/press l", "/click clobby".Replace("clobby", "goTestWorld"));
+        Line("/press l", "/click goTestWorld");
         Wait(0.5f);
         Assert.Equal("NetworkLobby", SceneManager.GetActiveScene().name);
         NoScriptErrors();
