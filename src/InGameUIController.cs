@@ -248,9 +248,9 @@ public class InGameUIController : MonoBehaviour
     {
         ServerCommandController hostUI = GetComponent<ServerCommandController>();
 
-        ServerGameManager.Instance.playersInvincible.OnValueChanged += (bool old, bool newV) => { hostUI.ChangeStateToggleState(playerInvictionState: newV); };
-        ServerGameManager.Instance.smilerMinimapState.OnValueChanged += (bool old, bool newV) => { hostUI.ChangeStateToggleState(smilerMinimapState: newV); };
-        ServerGameManager.Instance.playerMinimapState.OnValueChanged += (bool old, bool newV) => { hostUI.ChangeStateToggleState(playerMinimapState: newV); };
+        ServerGameManager.Instance.playersInvincible.OnValueChanged += (bool old, bool newV) => { hostUI.ChangeStateToggleState(isInvincible: newV); };
+        ServerGameManager.Instance.smilerMinimapState.OnValueChanged += (bool old, bool newV) => { hostUI.ChangeStateToggleState(smilerMap: newV); };
+        ServerGameManager.Instance.playerMinimapState.OnValueChanged += (bool old, bool newV) => { hostUI.ChangeStateToggleState(playerMap: newV); };
 
         // Listeners to change the game options before the game starts.
         hostUI.PopulatePreGameListeners(newMaxPlayer =>

@@ -164,14 +164,14 @@ public class ServerCommandController : MonoBehaviour
     /// A null argument leaves that toggle unchanged. No listener fires, so the state is not sent
     /// back.
     /// </summary>
-    public void ChangeStateToggleState(bool? playerMinimapState = null, bool? smilerMinimapState = null, bool? playerInvictionState = null)
+    public void ChangeStateToggleState(bool? playerMap = null, bool? smilerMap = null, bool? isInvincible = null)
     {
-        if(playerMinimapState.HasValue)
-            activateMapBackroomerToggle.SetIsOnWithoutNotify(playerMinimapState.Value);
-        if(smilerMinimapState.HasValue)
-            activateMapSmilerToggle.SetIsOnWithoutNotify(smilerMinimapState.Value);
-        if(playerInvictionState.HasValue)
-            invincibleBackroomerToggle.SetIsOnWithoutNotify(playerInvictionState.Value);
+        if(playerMap.HasValue)
+            activateMapBackroomerToggle.SetIsOnWithoutNotify(playerMap.Value);
+        if(smilerMap.HasValue)
+            activateMapSmilerToggle.SetIsOnWithoutNotify(smilerMap.Value);
+        if(isInvincible.HasValue)
+            invincibleBackroomerToggle.SetIsOnWithoutNotify(isInvincible.Value);
     }
     public void PopulatePlayerStateListeners( UnityAction<bool, bool> smilerPlayerMapChange , UnityAction<bool> backroomerInvincibilityChanged)
     {

@@ -213,6 +213,7 @@ public class JobTests : GameTest
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<SafeArea>());
         Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<PowerupBehaviour>().Count(p => p.GetComponent<CapsuleCollider>().enabled));
         Assert.False(ServerGameManager.Instance.playersInvincible.Value || ServerGameManager.Instance.playerMinimapState.Value);
+        Assert.False(Find<Toggle>("invincibleBackroomerToggle").isOn || Find<Toggle>("activateMapBackroomerToggle").isOn);
         Line("/press l", "/click goTestWorld");
         Wait(0.5f);
         Assert.Equal("NetworkLobby", SceneManager.GetActiveScene().name);
