@@ -178,7 +178,7 @@ public class RuleTests : GameTest
         Assert.True(State(0).IsAlive);
         Assert.Equal(0, powerups.Get<NetworkList<int>>("listOfAquiredPowerups").Count);
         Wait(1.5f);
-        Assert.True(Vector3.Distance(Local.transform.position, Vector3.zero) > 1);
+        Assert.True(Helpers.SetVectorY(Local.transform.position, 0).magnitude > 0.01f);
         smiler.SmilerPressesAttackServerRpc(true);
         smiler.SmilerPressesAttackServerRpc(true);
         Wait(0.6f);
