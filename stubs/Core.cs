@@ -321,9 +321,9 @@ namespace UnityEngine
     public enum LogType { Log, Warning, Error }
     public static class Debug
     {
-        /// <summary>Host side: every log line goes here; the start prints it, tests read it.</summary>
-        public static Action<LogType, string> logSink = (t, m) => { if (t != LogType.Log || verbose) Console.Error.WriteLine("[" + t + "] " + m); };
-        /// <summary>Host side: plain Debug.Log lines are kept off standard output unless asked for.</summary>
+        /// <summary>Host side: every log line goes here, to standard output by default.</summary>
+        public static Action<LogType, string> logSink = (t, m) => { if (t != LogType.Log || verbose) Console.WriteLine("[" + t + "] " + m); };
+        /// <summary>Host side: plain Debug.Log lines (many scripts log every frame) are printed only with GAME_VERBOSE=1.</summary>
         public static bool verbose = Environment.GetEnvironmentVariable("GAME_VERBOSE") == "1";
         public static void Log(object m) => logSink(LogType.Log, m?.ToString());
         public static void LogWarning(object m) => logSink(LogType.Warning, m?.ToString());

@@ -46,7 +46,7 @@ public class JobTests : GameTest
     public void Job03_SettingsSurviveARestartAndClear()
     {
         Line("audio 0", "occlude 0", "enableshake 0", "seffect 0", "showfps 1", "capfps 90", "setqual 1", "setprot 0", "setdebugaim 1",
-             "setphys 25", "setpost 2", "setsens 3", "setip 10.0.0.7", "hidetimer 1", "capfps x", "setqual y", "resolution 800 600 0");
+             "setphys 25", "setpost 2", "setsens 3", "setip 127.0.0.7", "hidetimer 1", "capfps x", "setqual y", "resolution 800 600 0");
         Assert.Contains("x is an invalid FPS selection.", Log);
         Assert.Contains("y is an invalid quality level.", Log);
         Assert.Equal(800, UnityEngine.Screen.width);
@@ -56,7 +56,7 @@ public class JobTests : GameTest
         var s = GenericGameSettings.Instance;
         Assert.False(s.AudioOn || s.CamOcclusionActivated || s.EnableCamShake || s.ShowSmilerEffect || s.ShowProtectiveLayers);
         Assert.True(s.ShowFPS && s.DebugAiming && s.HideTimer);
-        Assert.Equal((90, 1, 10, 2, 3f, "10.0.0.7"), (s.FpsCap, s.QualityLevel, s.PhysicsProfile, s.UsePostProcessing, s.Sensitivity, s.DefaultServerIP));
+        Assert.Equal((90, 1, 10, 2, 3f, "127.0.0.7"), (s.FpsCap, s.QualityLevel, s.PhysicsProfile, s.UsePostProcessing, s.Sensitivity, s.DefaultServerIP));
         Assert.Equal((90, 1, true), (Application.targetFrameRate, QualitySettings.GetQualityLevel(), AudioListener.pause));
         Assert.True(Find<Text>("fpsText").enabled);
         Assert.True(Find<Volume>("Preset 2").gameObject.activeSelf && !Find<Volume>("Preset 0").gameObject.activeSelf);

@@ -12,7 +12,7 @@ public class RuleTests : GameTest
     [Fact]
     public void ConsoleMatchingAndArguments()
     {
-        Line("setip  10.1.1.1");
+        Line("setip  127.0.0.8");
         Assert.Equal("", GenericGameSettings.Instance.DefaultServerIP);
         Line("minimap 123");
         Assert.Contains("Wrong argument length.", Log);
@@ -24,7 +24,7 @@ public class RuleTests : GameTest
         Assert.True(ServerGameManager.Instance.playerMinimapState.Value);
         Assert.Null(Helpers.ParseIP("1"));
         Assert.Equal("::1", Helpers.ParseIP("::1"));
-        Assert.Equal("10.0.0.1", Helpers.ParseIP(" 10.0.0.1 "));
+        Assert.Equal("127.0.0.1", Helpers.ParseIP(" 127.0.0.1 "));
     }
 
     [Fact]
@@ -36,7 +36,7 @@ public class RuleTests : GameTest
         Assert.False(look.Equals(look with { beltVisible = true }));
         Assert.False(look.Equals(look with { eyesIntensity = float.NaN }) || (look with { eyesIntensity = float.NaN }).Equals(look with { eyesIntensity = float.NaN }));
 
-        var request = new ClientConnectionData { playerName = "Zoë", serverIP = "10.0.0.2", serverPort = 7000, playerCharacterSelection = 4, playerLook = look };
+        var request = new ClientConnectionData { playerName = "Zoë", serverIP = "127.0.0.9", serverPort = 7000, playerCharacterSelection = 4, playerLook = look };
         using var writer = new FastBufferWriter(64, Allocator.Temp);
         writer.WriteNetworkSerializable(request);
         using var reader = new FastBufferReader(writer.ToArray(), Allocator.Temp);
