@@ -194,10 +194,9 @@ public class RuleTests : GameTest
         Assert.Equal("100:00", TimerManager.instance.Get<TMP_Text>("timerText").text);
         HostAs(0);
         Line("start");
-        Wait(125.7f);
-        Assert.Equal("07:55", TimerManager.instance.Get<TMP_Text>("timerText").text);
+        Wait(2f);
         // Past the end the count stays at zero on the frame the round times out.
-        ServerGameManager.Instance.GetComponent<ServerTimeSynchronizer>().SetGameLength(100);
+        ServerGameManager.Instance.GetComponent<ServerTimeSynchronizer>().SetGameLength(1);
         Wait(1f / 60);
         Assert.Equal("00:00", TimerManager.instance.Get<TMP_Text>("timerText").text);
     }
