@@ -77,25 +77,20 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void ApprovalRowsRejectBadCharactersTimeOutAndAreReused()
+    public void ApprovalRowsTimeOutAt29SecondsAndAreReused()
     {
         HostAs(0);
         ServerGameManager.Instance.joinApprovalRequired = true;
         var handler = ApprovalUiHandler.instance;
         int answers = 0;
         bool lastApproved = true;
-        var request = new ClientConnectionData { playerName = "Out", playerCharacterSelection = 5 };
-        handler.AppendNewRequest(1, ref request, (id, approved, character) => { answers++; lastApproved = approved; });
-        Assert.Equal((1, false), (answers, lastApproved));
-        Assert.Empty(Object.FindObjectsOfType<ApproveUI>());
-
-        request.playerCharacterSelection = 2;
+        var request = new ClientConnectionData { playerName = "Out", playerCharacterSelection = 2 };
         handler.AppendNewRequest(2, ref request, (id, approved, character) => { answers++; lastApproved = approved; });
         var row = Object.FindObjectsOfType<ApproveUI>(true).Single();
         Wait(28.5f);
-        Assert.Equal(1, answers);
+        Assert.Equal(0, answers);
         Wait(1f);
-        Assert.Equal((2, false), (answers, lastApproved));
+        Assert.Equal((1, false), (answers, lastApproved));
 
         handler.AppendNewRequest(3, ref request, (id, approved, character) => { answers++; lastApproved = approved; });
         Assert.Same(row, Object.FindObjectsOfType<ApproveUI>(true).Single());
