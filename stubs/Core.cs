@@ -309,13 +309,10 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static double timeAsDouble => time;
         public static float deltaTime { get; internal set; } = 1f / 60;
-        public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeSinceLevelLoad => time - levelLoadTime;
         internal static float levelLoadTime;
-        public static int frameCount { get; internal set; }
-        public static float timeScale = 1;
     }
 
     public enum LogType { Log, Warning, Error }
@@ -328,9 +325,7 @@ namespace UnityEngine
         public static void Log(object m) => logSink(LogType.Log, m?.ToString());
         public static void LogWarning(object m) => logSink(LogType.Warning, m?.ToString());
         public static void LogError(object m) => logSink(LogType.Error, m?.ToString());
-        public static void LogException(Exception e) => logSink(LogType.Error, e.ToString());
         public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawRay(Vector3 a, Vector3 d) { }
     }
 
     /// <summary>Host side: the engine's frame loop and object bookkeeping.</summary>
@@ -361,7 +356,7 @@ namespace UnityEngine
             foreach (var go in objects.ToList()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); deferred.Clear(); coroutines.Clear(); timers.Clear(); toDestroy.Clear();
             deferDepth = 0; templateDepth = 0; fixedAccumulator = 0;
-            Time.time = 0; Time.realtimeSinceStartup = 0; Time.levelLoadTime = 0; Time.frameCount = 0;
+            Time.time = 0; Time.realtimeSinceStartup = 0; Time.levelLoadTime = 0;
             OnFrame = null; OnFixedStep = null; OnEndOfFrame = null;
             SceneManager.ResetHost();
             Input.ResetHost();
@@ -374,7 +369,7 @@ namespace UnityEngine
         /// <summary>Host side: runs one frame of dt seconds.</summary>
         public static void Step(float dt)
         {
-            Time.deltaTime = dt; Time.time += dt; Time.realtimeSinceStartup += dt; Time.frameCount++;
+            Time.deltaTime = dt; Time.time += dt; Time.realtimeSinceStartup += dt;
             fixedAccumulator += dt;
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
             {

@@ -176,7 +176,6 @@ namespace Unity.Netcode
         }
     }
 
-    public enum NetworkListEventType { Add, Insert, Remove, RemoveAt, Value, Clear, Full }
     public struct NetworkListEvent<T>
     {
         public enum EventType { Add, Insert, Remove, RemoveAt, Value, Clear, Full }
@@ -279,7 +278,6 @@ namespace Unity.Netcode
         public bool IsClient { get; private set; }
         public bool IsListening { get; private set; }
         public bool IsConnectedClient { get; private set; }
-        public bool ShutdownInProgress { get; private set; }
         public ulong LocalClientId { get; private set; }
         public string DisconnectReason { get; private set; } = "";
         public readonly Dictionary<ulong, NetworkClient> ConnectedClients = new();
@@ -289,7 +287,6 @@ namespace Unity.Netcode
         public Action<ConnectionApprovalRequest, ConnectionApprovalResponse> ConnectionApprovalCallback;
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
-        public event Action OnServerStarted;
 
         public NetworkTime ServerTime => new(NetworkConfig.TickRate, IsListening || IsClient ? Time.timeAsDouble - startedAt : 0);
         double startedAt;
@@ -339,7 +336,6 @@ namespace Unity.Netcode
             startedAt = Time.timeAsDouble;
             LocalClientId = 0; DisconnectReason = "";
             NetworkTickSystem.TickRate = NetworkConfig.TickRate;
-            OnServerStarted?.Invoke();
             SpawnInSceneObjects();
             RequestApproval(0, NetworkConfig.ConnectionData);
             return true;
@@ -359,7 +355,6 @@ namespace Unity.Netcode
         public void Shutdown(bool discardMessageQueue = false)
         {
             if (!IsListening && !IsClient) return;
-            ShutdownInProgress = true;
             foreach (var no in spawned.Values.ToList())
             {
                 bool dynamic = no.IsSceneObject != true;
@@ -368,7 +363,6 @@ namespace Unity.Netcode
             ConnectedClients.Clear(); pending.Clear();
             IsServer = IsHost = IsClient = IsListening = IsConnectedClient = false;
             clientFailAt = -1; localPending = new NetworkClient();
-            ShutdownInProgress = false;
         }
 
         public void DisconnectClient(ulong clientId) => DisconnectClient(clientId, "Disconnected by the server.");
@@ -470,7 +464,6 @@ namespace Unity.Netcode
         public bool IsSpawned { get; private set; }
         public bool IsPlayerObject { get; private set; }
         public bool? IsSceneObject { get; internal set; }
-        public bool DestroyWithScene { get; set; }
         public bool IsOwner => NetworkManager.Singleton != null && OwnerClientId == NetworkManager.Singleton.LocalClientId;
 
         public void Spawn(bool destroyWithScene = false) => SpawnInternal(0, false, destroyWithScene);
@@ -484,7 +477,7 @@ namespace Unity.Netcode
             if (IsSpawned) throw new InvalidOperationException("Object is already spawned");
             IsSceneObject ??= false;
             NetworkObjectId = NetworkManager.NextObjectId();
-            OwnerClientId = owner; IsSpawned = true; IsPlayerObject = player; DestroyWithScene = destroyWithScene;
+            OwnerClientId = owner; IsSpawned = true; IsPlayerObject = player;
             NetworkManager.spawned[NetworkObjectId] = this;
             if (player && nm.ConnectedClients.TryGetValue(owner, out var c)) c.PlayerObject = this;
             if (!destroyWithScene && transform.parent == null) DontDestroyOnLoad(gameObject);
@@ -534,7 +527,6 @@ namespace Unity.Netcode
     {
         readonly ulong id;
         public NetworkObjectReference(NetworkObject o) { id = o.NetworkObjectId; }
-        public ulong NetworkObjectId => id;
         public static implicit operator NetworkObjectReference(NetworkObject o) => new(o);
         public static implicit operator NetworkObjectReference(GameObject g) => new(g.GetComponent<NetworkObject>());
         public bool TryGet(out NetworkObject o, NetworkManager nm = null) => NetworkManager.spawned.TryGetValue(id, out o);
@@ -551,7 +543,6 @@ namespace Unity.Netcode
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
         public bool IsSpawned { get; private set; }
         public ulong OwnerClientId => NetworkObject ? NetworkObject.OwnerClientId : 0;
-        public ulong NetworkObjectId => NetworkObject ? NetworkObject.NetworkObjectId : 0;
 
         public virtual void OnNetworkSpawn() { }
         public virtual void OnNetworkDespawn() { }

@@ -16,8 +16,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public RigidbodyConstraints constraints;
         public bool isKinematic;
-        public bool useGravity = true;
-        public float mass = 1;
         public Vector3 position { get => transform.position; set => transform.position = value; }
     }
 

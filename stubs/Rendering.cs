@@ -80,8 +80,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public class Canvas : Behaviour { public Camera worldCamera; public float planeDistance = 100; public int sortingOrder; public RenderMode renderMode; }
+    public class Canvas : Behaviour { public Camera worldCamera; public float planeDistance = 100; public int sortingOrder; }
 
     public struct AnimatorStateInfo { public float normalizedTime; public float length; }
 
@@ -233,5 +232,5 @@ namespace UnityEngine.VFX
 
 namespace UnityEngine.Rendering
 {
-    public class Volume : Behaviour { public float weight = 1; public bool isGlobal = true; }
+    public class Volume : Behaviour { }
 }
