@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics (UnityEngine): box, sphere and capsule colliders as world-space
-// boxes, rigidbodies whose velocity moves them each fixed step, overlap and ray queries with layer
-// masks, and trigger/collision messages when colliders start or stop overlapping. No dynamics.
+// boxes, rigidbodies whose velocity moves them each fixed step until a static solid collider stops
+// them, overlap and ray queries with layer masks, and trigger/collision messages when colliders
+// start or stop overlapping. No dynamics.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,7 +104,12 @@ namespace UnityEngine
 
         static bool Solid(Collider c) => c.Live && !c.isTrigger;
 
-        /// <summary>Whether the body's solid colliders would newly overlap a static solid collider after the move.</summary>
+        /// <summary>How far two boxes overlap on their least overlapping axis.</summary>
+        static float Depth((Vector3 min, Vector3 max) a, (Vector3 min, Vector3 max) b) =>
+            MathF.Min(MathF.Min(MathF.Min(a.max.x, b.max.x) - MathF.Max(a.min.x, b.min.x), MathF.Min(a.max.y, b.max.y) - MathF.Max(a.min.y, b.min.y)),
+                MathF.Min(a.max.z, b.max.z) - MathF.Max(a.min.z, b.min.z));
+
+        /// <summary>Whether the move takes the body's solid colliders into, or further into, a static solid collider.</summary>
         static bool Blocked(Rigidbody rb, Vector3 move, List<Collider> statics)
         {
             foreach (var own in rb.GetComponentsInChildren<Collider>().Where(Solid))
@@ -114,7 +120,8 @@ namespace UnityEngine
                 var swept = (new Vector3(MathF.Min(now.min.x, before.min.x), MathF.Min(now.min.y, before.min.y), MathF.Min(now.min.z, before.min.z)),
                              new Vector3(MathF.Max(now.max.x, before.max.x), MathF.Max(now.max.y, before.max.y), MathF.Max(now.max.z, before.max.z)));
                 foreach (var other in statics)
-                    if (!ignored.Contains((own, other)) && Overlap(swept, other.Bounds) && !Overlap(before, other.Bounds)) return true;
+                    if (!ignored.Contains((own, other)) && Overlap(swept, other.Bounds)
+                        && (!Overlap(before, other.Bounds) || Depth(now, other.Bounds) > Depth(before, other.Bounds))) return true;
             }
             return false;
         }
@@ -185,7 +192,7 @@ namespace UnityEngine
         /// <summary>One fixed step: bodies move by their velocity, then overlaps are compared with the last step.</summary>
         static void Step()
         {
-            // Bodies move axis by axis and stop where they would enter a static solid collider.
+            // Bodies move axis by axis and stop where they would enter, or go further into, a static solid collider.
             var statics = Object.FindObjectsOfType<Collider>().Where(c => Solid(c) && c.attachedRigidbody == null).ToList();
             foreach (var rb in Object.FindObjectsOfType<Rigidbody>())
             {

@@ -263,6 +263,8 @@ public class JobTests : GameTest
         Wait(0.5f);
         Assert.Equal(1.25f, Local.GetComponent<CapsuleCollider>().height);
         UnityEngine.InputSystem.InputSystemHost.Release("<Keyboard>/c");
+        Wait(3f);
+        Assert.InRange(Local.transform.position.y, 0f, 0.05f);
         Line("/look 60 0");
         Assert.Equal(10f, movement.CamOrientation.y, 3);
         NoScriptErrors();
