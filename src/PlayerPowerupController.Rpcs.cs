@@ -8,14 +8,13 @@ public partial class PlayerPowerupController
     [SerializeField] float teleportHeight = 1.1f;
 
     /// <summary>
-    /// The owner's bar follows its list: each added powerup gets a numbered slot whose button
-    /// consumes it. Removals are taken out of the bar by ConsumePowerupAt itself.
+    /// The owner's bar follows its list: each added powerup gets a numbered slot, whose button asks
+    /// whether a powerup can run now. Removals are taken out of the bar by ConsumePowerupAt itself.
     /// </summary>
     private void ListOfAquiredPowerups_OnListChanged(NetworkListEvent<int> changeEvent)
     {
         if (changeEvent.Type != NetworkListEvent<int>.EventType.Add) return;
-        int slot = changeEvent.Index;
-        localUIPowerup.AppendNewPowerup(slot, (PowerupType)changeEvent.Value, () => ConsumePowerupAt(slot));
+        localUIPowerup.AppendNewPowerup(changeEvent.Index, (PowerupType)changeEvent.Value, () => CanExecutePowerup);
     }
 
     /// <summary>
@@ -29,12 +28,13 @@ public partial class PlayerPowerupController
 
     /// <summary>
     /// Every peer plays the ring; the server spawns the type's executor under this player, owned by
-    /// it, and starts it on server time.
+    /// it, and starts it on server time. The owner waits to run the next one.
     /// </summary>
     [Rpc(SendTo.Everyone)]
     public void ShowPowerupRingRpc(PowerupType type, Color color)
     {
         StartCoroutine(AnimatePowerupRing(color));
+        if (IsOwner) StartCoroutine(AllowPowerupExecution());
 
         if (!IsServer) return;
 
@@ -54,8 +54,17 @@ public partial class PlayerPowerupController
         executorNetObj.SpawnWithOwnership(OwnerClientId);
         executorNetObj.TrySetParent(transform, false);
 
+        SchedulePowerupDeletionRpc(type, executorNetObj);
+    }
+
+    /// <summary>
+    /// The owner keeps the type in use until the executor cleans up.
+    /// </summary>
+    [Rpc(SendTo.Owner)]
+    void SchedulePowerupDeletionRpc(PowerupType type, NetworkObjectReference executorRef)
+    {
+        if (!executorRef.TryGet(out NetworkObject executorNetObj)) return;
         activatedPowerups[type] = executorNetObj;
         StartCoroutine(SchedulePowerupDeletion(type, executorNetObj));
-        StartCoroutine(AllowPowerupExecution());
     }
 }

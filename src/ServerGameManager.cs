@@ -187,6 +187,13 @@ public class ServerGameManager : NetworkBehaviour
         NetworkManager manager = NetworkManager.Singleton;
         // On a client, its own disconnect means the connection failed or was dropped.
         if (manager.IsServer || clientId != manager.LocalClientId) return;
+        // A client that had joined leaves the game as quitting does.
+        if (manager.IsConnectedClient)
+        {
+            ErrorLoggingSystem.Instance.AppendErrorMessage("Disconnected: " + manager.DisconnectReason, 5f);
+            UserCommandCenter.instance.QuitGame(out _, false);
+            return;
+        }
         ErrorLoggingSystem.Instance.AppendErrorMessage("Connection failed: " + manager.DisconnectReason, 5f);
         manager.Shutdown();
     }

@@ -339,17 +339,22 @@ public class JobTests : GameTest
         var movement = Local.GetComponent<PlayerMovement>();
         void Use(PowerupType type) { controller.Server_NewPowerupAquired(type); Line("/press 1"); Wait(1.3f); }
 
-        Use(PowerupType.SPEED_BOOST);
+        foreach (var type in new[] { PowerupType.SPEED_BOOST, PowerupType.TEMP_SHIELD, PowerupType.MAP }) controller.Server_NewPowerupAquired(type);
+        Line("/press 1");
+        Wait(1.3f);
         Assert.Equal(12f, movement.MaxSpeed);
         Wait(4f);
         Assert.Equal(8f, movement.MaxSpeed);
 
-        Use(PowerupType.TEMP_SHIELD);
+        // The shield's slot is now the first; its button uses the shield, not the map behind it.
+        UnityEngine.Object.FindObjectsOfType<UIPowerUpEntry>().Single(e => e.Get<TMP_Text>("numberText").text == "1").Get<Button>("powerupButton").Click();
+        Wait(1.3f);
         Assert.True(State(0).IsInvincible.Value);
         Wait(4f);
         Assert.False(State(0).IsInvincible.Value);
 
-        Use(PowerupType.MAP);
+        Line("/press 1");
+        Wait(1.3f);
         Assert.True(MapController.Instance.showKeys && MapController.Instance.Map.gameObject.activeSelf);
         Wait(4f);
         Assert.False(MapController.Instance.showKeys);
