@@ -12,7 +12,7 @@ public class CentralizedAudioSystem : MonoBehaviour
 
     private void Awake()
     {
-        if (Instance != null && Instance != this)
+        if (Instance != null)
         {
             Destroy(gameObject);
             return;

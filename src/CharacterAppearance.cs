@@ -20,23 +20,15 @@ public class CharacterAppearance : MonoBehaviour
 
     /// <summary>
     /// The saved look, kept in the same byte layout the look travels in; the default when none was
-    /// saved or it cannot be read.
+    /// saved.
     /// </summary>
     public ApperanceValues GetStoredApperance()
     {
         string stored = PlayerPrefs.GetString(storedLookKey, "");
         if (stored == "") return GetDefaultColoring();
-        try
-        {
-            using FastBufferReader reader = new FastBufferReader(Convert.FromBase64String(stored), Allocator.Temp);
-            reader.ReadNetworkSerializable(out ApperanceValues look);
-            return look;
-        }
-        catch (Exception e)
-        {
-            Debug.LogWarning("Stored look unreadable: " + e.Message);
-            return GetDefaultColoring();
-        }
+        using FastBufferReader reader = new FastBufferReader(Convert.FromBase64String(stored), Allocator.Temp);
+        reader.ReadNetworkSerializable(out ApperanceValues look);
+        return look;
     }
 
     public ApperanceValues GetDefaultColoring() => defaultColoring;

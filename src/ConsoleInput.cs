@@ -1,11 +1,10 @@
-using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
 /// Input actions of the console (the ConsoleCommands map): show or hide the console and enter a line.
 /// </summary>
-public class ConsoleInput : IDisposable
+public class ConsoleInput
 {
     public InputActionAsset asset { get; }
     private readonly InputActionMap m_ConsoleCommands;
@@ -21,7 +20,6 @@ public class ConsoleInput : IDisposable
         m_ConsoleCommands_Enter.AddBinding("<Keyboard>/numpadEnter");
     }
 
-    public void Dispose() => UnityEngine.Object.Destroy(asset);
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
 
@@ -33,8 +31,5 @@ public class ConsoleInput : IDisposable
         public ConsoleCommandsActions(ConsoleInput wrapper) { m_Wrapper = wrapper; }
         public InputAction ShowHideconsole => m_Wrapper.m_ConsoleCommands_ShowHideconsole;
         public InputAction Enter => m_Wrapper.m_ConsoleCommands_Enter;
-        public void Enable() => m_Wrapper.m_ConsoleCommands.Enable();
-        public void Disable() => m_Wrapper.m_ConsoleCommands.Disable();
-        public bool enabled => m_Wrapper.m_ConsoleCommands.enabled;
     }
 }

@@ -14,7 +14,7 @@ public class ErrorLoggingSystem : MonoBehaviour
 
     private void Awake()
     {
-        if (Instance != null && Instance != this)
+        if (Instance != null)
         {
             Destroy(gameObject);
             return;

@@ -38,7 +38,7 @@ public class GenericGameSettings : MonoBehaviour
     private void Awake()
     {
         // The first instance survives scene loads; a copy in a reloaded scene removes itself.
-        if (Instance != null && Instance != this)
+        if (Instance != null)
         {
             Destroy(gameObject);
             return;

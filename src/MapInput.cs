@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -6,7 +5,7 @@ using UnityEngine.InputSystem;
 /// Input actions of the in-game panels (the MapControls map): the stats tab while held, the options
 /// menu, and the server commands or leaderboard panel.
 /// </summary>
-public class MapInput : IDisposable
+public class MapInput
 {
     public InputActionAsset asset { get; }
     private readonly InputActionMap m_MapControls;
@@ -23,7 +22,6 @@ public class MapInput : IDisposable
         m_MapControls_Show_Hide_ServerCommands_Leaderboard = m_MapControls.AddAction("Show_Hide_ServerCommands_Leaderboard", InputActionType.Button, "<Keyboard>/l");
     }
 
-    public void Dispose() => UnityEngine.Object.Destroy(asset);
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
 
@@ -38,6 +36,5 @@ public class MapInput : IDisposable
         public InputAction Show_Hide_ServerCommands_Leaderboard => m_Wrapper.m_MapControls_Show_Hide_ServerCommands_Leaderboard;
         public void Enable() => m_Wrapper.m_MapControls.Enable();
         public void Disable() => m_Wrapper.m_MapControls.Disable();
-        public bool enabled => m_Wrapper.m_MapControls.enabled;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -6,7 +5,7 @@ using UnityEngine.InputSystem;
 /// Input actions of the player character (the Game map): move and aim sticks, jump, run, crouch,
 /// interact, attack, emote and run lock.
 /// </summary>
-public class MyPlayerInput : IDisposable
+public class MyPlayerInput
 {
     public InputActionAsset asset { get; }
     private readonly InputActionMap m_Game;
@@ -32,7 +31,6 @@ public class MyPlayerInput : IDisposable
         m_Game_RunLock = m_Game.AddAction("RunLock", InputActionType.Button, "<Keyboard>/leftAlt");
     }
 
-    public void Dispose() => UnityEngine.Object.Destroy(asset);
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
 
@@ -51,8 +49,5 @@ public class MyPlayerInput : IDisposable
         public InputAction Attack => m_Wrapper.m_Game_Attack;
         public InputAction Emote => m_Wrapper.m_Game_Emote;
         public InputAction RunLock => m_Wrapper.m_Game_RunLock;
-        public void Enable() => m_Wrapper.m_Game.Enable();
-        public void Disable() => m_Wrapper.m_Game.Disable();
-        public bool enabled => m_Wrapper.m_Game.enabled;
     }
 }

@@ -86,15 +86,18 @@ public class ServerGameManager : NetworkBehaviour
 
     private void Awake()
     {
-        // Lives with the NetworkManager; a copy on a duplicate manager object is never used.
-        if (Instance != null && Instance != this) return;
+        // Lives with the NetworkManager; a copy on a duplicate manager object removes itself.
+        if (Instance != null)
+        {
+            Destroy(gameObject);
+            return;
+        }
         Instance = this;
         keysFound = new NetworkList<KeyPair>();
     }
 
     private void Start()
     {
-        if (Instance != this) return;
         SharedEvents.instance.OnHosting.AddListener(Host);
         SharedEvents.instance.OnConnecting.AddListener(Connect);
         NetworkManager.Singleton.OnClientConnectedCallback += OnClientConnected;
@@ -104,17 +107,6 @@ public class ServerGameManager : NetworkBehaviour
             if (clientId == NetworkManager.Singleton.LocalClientId) SceneUnloading();
         };
         NetworkManager.Singleton.SceneManager.OnLoadEventCompleted += (sceneName, mode, completed, timedOut) => SceneLoaded(sceneName);
-    }
-
-    private void OnDestroy()
-    {
-        if (Instance != this) return;
-        if (SharedEvents.instance)
-        {
-            SharedEvents.instance.OnHosting.RemoveListener(Host);
-            SharedEvents.instance.OnConnecting.RemoveListener(Connect);
-        }
-        Instance = null;
     }
 
     public override void OnNetworkSpawn()
@@ -211,17 +203,8 @@ public class ServerGameManager : NetworkBehaviour
 
     private void ApprovalCheck(NetworkManager.ConnectionApprovalRequest request, NetworkManager.ConnectionApprovalResponse response)
     {
-        ClientConnectionData data;
-        try
-        {
-            using FastBufferReader reader = new FastBufferReader(request.Payload, Allocator.Temp);
-            reader.ReadNetworkSerializable(out data);
-        }
-        catch (Exception)
-        {
-            Refuse(response, "Unreadable join request.");
-            return;
-        }
+        using FastBufferReader reader = new FastBufferReader(request.Payload, Allocator.Temp);
+        reader.ReadNetworkSerializable(out ClientConnectionData data);
 
         // The host's own connection carries its settings and is always let in.
         if (request.ClientNetworkId == NetworkManager.ServerClientId)

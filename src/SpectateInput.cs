@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -6,7 +5,7 @@ using UnityEngine.InputSystem;
 /// Input actions of the spectator probe (the Spectator map): cycle targets forward or backward and
 /// turn the camera with the mouse.
 /// </summary>
-public class SpectateInput : IDisposable
+public class SpectateInput
 {
     public InputActionAsset asset { get; }
     private readonly InputActionMap m_Spectator;
@@ -23,10 +22,6 @@ public class SpectateInput : IDisposable
         m_Spectator_MouseRotation = m_Spectator.AddAction("MouseRotation", InputActionType.Value, "<Mouse>/delta");
     }
 
-    public void Dispose() => UnityEngine.Object.Destroy(asset);
-    public void Enable() => asset.Enable();
-    public void Disable() => asset.Disable();
-
     public SpectatorActions Spectator => new SpectatorActions(this);
 
     public struct SpectatorActions
@@ -38,6 +33,5 @@ public class SpectateInput : IDisposable
         public InputAction MouseRotation => m_Wrapper.m_Spectator_MouseRotation;
         public void Enable() => m_Wrapper.m_Spectator.Enable();
         public void Disable() => m_Wrapper.m_Spectator.Disable();
-        public bool enabled => m_Wrapper.m_Spectator.enabled;
     }
 }

@@ -14,7 +14,7 @@ namespace Cinemachine
 
     public static class CinemachineCore
     {
-        public enum Stage { Body, Aim, Noise, Finalize }
+        public enum Stage { Body, Aim, Noise }
     }
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour

@@ -60,7 +60,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, null, null, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, null, null, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation, true);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, position, rotation, true);
 
@@ -86,7 +85,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("GameObject") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -107,11 +105,9 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !IsTemplate && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsTemplate => transform.root.gameObject.isTemplate;
-        public Scene scene => new Scene(transform.root.gameObject.sceneName);
 
         public void SetActive(bool value)
         {
@@ -120,8 +116,6 @@ namespace UnityEngine
             _active = value;
             if (before != activeInHierarchy) Engine.HierarchyActivationChanged(this, activeInHierarchy);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
@@ -140,9 +134,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => (T)(object)components.FirstOrDefault(c => c is T && !c.destroyed);
-        public Component GetComponent(Type t) => components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
-        public bool TryGetComponent<T>(out T c) { c = GetComponent<T>(); return c != null; }
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -169,13 +161,10 @@ namespace UnityEngine
         internal GameObject _gameObject;
         public GameObject gameObject { get => _gameObject; internal set => _gameObject = value; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public bool CompareTag(string t) => gameObject.tag == t;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type t) => gameObject.GetComponent(t);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public bool TryGetComponent<T>(out T c) => gameObject.TryGetComponent(out c);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
@@ -246,11 +235,9 @@ namespace UnityEngine
             get => _parent == null ? localRotation : _parent.rotation * localRotation;
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -260,16 +247,15 @@ namespace UnityEngine
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public void Translate(Vector3 t, Space space = Space.Self) => position += space == Space.World ? t : rotation * t;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
     }
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin, anchorMax, anchoredPosition, sizeDelta, offsetMin, offsetMax, pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin, anchorMax, anchoredPosition, sizeDelta, offsetMin, pivot = new Vector2(0.5f, 0.5f);
     }
 
     public class YieldInstruction { }
-    public class AsyncOperation : YieldInstruction { public bool isDone => true; }
+    public class AsyncOperation : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float s) { seconds = s; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
@@ -586,7 +572,7 @@ namespace UnityEngine
                 go.AddComponent(typeof(RectTransform));
                 var rt = (RectTransform)go.transform;
                 rt.anchorMin = srt.anchorMin; rt.anchorMax = srt.anchorMax; rt.anchoredPosition = srt.anchoredPosition;
-                rt.sizeDelta = srt.sizeDelta; rt.offsetMin = srt.offsetMin; rt.offsetMax = srt.offsetMax; rt.pivot = srt.pivot;
+                rt.sizeDelta = srt.sizeDelta; rt.offsetMin = srt.offsetMin; rt.pivot = srt.pivot;
             }
             go.transform.localPosition = src.transform.localPosition;
             go.transform.localRotation = src.transform.localRotation;
@@ -762,7 +748,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
     public struct Scene
     {
         public string name { get; }
@@ -786,8 +772,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(active);
 
         /// <summary>Loads at the end of this frame, destroying what DontDestroyOnLoad did not keep.</summary>
-        public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
-        public static void LoadScene(string name, LoadSceneMode mode)
+        public static void LoadScene(string name)
         {
             if (!builders.ContainsKey(name)) throw new ArgumentException("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
             pending = name;

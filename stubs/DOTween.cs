@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InCubic, OutCubic, InOutCubic, OutBounce, OutExpo, InExpo, InOutSine }
+    public enum Ease { Linear, InCubic, OutCubic, OutBounce, OutExpo }
     public delegate void TweenCallback();
 
     public abstract class Tween
@@ -31,7 +31,6 @@ namespace DG.Tweening
             Ease.InCubic => t * t * t,
             Ease.OutCubic => 1 - MathF.Pow(1 - t, 3),
             Ease.OutExpo => t >= 1 ? 1 : 1 - MathF.Pow(2, -10 * t),
-            Ease.InExpo => t <= 0 ? 0 : MathF.Pow(2, 10 * t - 10),
             Ease.OutBounce => Bounce(t),
             _ => t,
         };
@@ -44,7 +43,6 @@ namespace DG.Tweening
             return n * (t -= 2.625f / d) * t + 0.984375f;
         }
         public void Kill(bool complete = false) { if (complete && !IsComplete) Tick(duration); killed = true; }
-        public YieldInstruction WaitForCompletion() => null;
     }
 
     public class Tweener : Tween
@@ -103,6 +101,5 @@ namespace DG.Tweening
             return new Tweener(tr, duration, k => { if (tr) tr.localScale = start + (end - start) * k; });
         }
         public static int DOKill(this Component c, bool complete = false) => DOTween.Kill(c, complete);
-        public static int DOKill(this Material m, bool complete = false) => DOTween.Kill(m, complete);
     }
 }

@@ -1,30 +1,23 @@
 // Stand-in for Unity's input (UnityEngine.Input and UnityEngine.InputSystem): legacy key, scroll and
-// touch queries, and input actions bound to named controls ("<Keyboard>/e", "<Mouse>/delta", 2D
-// composites) that raise started/performed/canceled. The host side presses, holds, releases and sets
-// the controls; there is no device here.
+// touch queries (no touch screen here), and input actions bound to named controls ("<Keyboard>/e",
+// "<Mouse>/delta", 2D composites) that raise started/performed/canceled. The host side presses,
+// holds, releases and sets the controls; there is no device here.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum KeyCode
-    {
-        None, Backspace, Tab, Return, Escape, Space, BackQuote,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        LeftShift, RightShift, LeftControl, LeftAlt, UpArrow, DownArrow, LeftArrow, RightArrow, Mouse0, Mouse1
-    }
+    public enum KeyCode { Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, P, T }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; }
 
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new(), down = new();
-        static Touch[] touches = new Touch[0];
+        static readonly Touch[] touches = new Touch[0];
         public static Vector2 mouseScrollDelta { get; private set; }
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKey(KeyCode k) => held.Contains(k);
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int i) => touches[i];
 
@@ -33,16 +26,14 @@ namespace UnityEngine
         public static void ReleaseKey(KeyCode k) => held.Remove(k);
         /// <summary>Host side: a wheel movement during the next frame.</summary>
         public static void Scroll(Vector2 d) => mouseScrollDelta = d;
-        /// <summary>Host side: the touches of the next frame.</summary>
-        public static void SetTouches(params Touch[] t) => touches = t;
         internal static void EndFrame() { down.Clear(); mouseScrollDelta = Vector2.zero; }
-        internal static void ResetHost() { held.Clear(); EndFrame(); touches = new Touch[0]; }
+        internal static void ResetHost() { held.Clear(); EndFrame(); }
     }
 }
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     public class InputBinding
@@ -78,11 +69,7 @@ namespace UnityEngine.InputSystem
         {
             readonly InputAction a;
             internal CallbackContext(InputAction a) { this.a = a; }
-            public InputAction action => a;
             public T ReadValue<T>() where T : struct => a.ReadValue<T>();
-            public bool started => a.phase == InputActionPhase.Started;
-            public bool performed => a.phase == InputActionPhase.Performed;
-            public bool canceled => a.phase == InputActionPhase.Canceled;
         }
 
         public T ReadValue<T>() where T : struct
@@ -92,7 +79,6 @@ namespace UnityEngine.InputSystem
             if (typeof(T) == typeof(bool)) return (T)(object)(value is float f && f >= 0.5f);
             return default;
         }
-        public bool IsPressed() => value is float f ? f >= 0.5f : value is Vector2 v && v != Vector2.zero;
 
         public void Enable()
         {
@@ -171,17 +157,14 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public readonly List<InputAction> actions = new();
         public InputActionMap(string name = null) { this.name = name; }
-        public bool enabled => actions.Count > 0 && actions.All(a => a.enabled);
         public void Enable() { foreach (var a in actions) a.Enable(); }
         public void Disable() { foreach (var a in actions) a.Disable(); }
-        public InputAction FindAction(string n, bool throwIfNotFound = false) => actions.FirstOrDefault(a => a.name == n) ?? (throwIfNotFound ? throw new ArgumentException(n) : null);
     }
 
     public class InputActionAsset : ScriptableObject
     {
         public readonly List<InputActionMap> actionMaps = new();
         public InputActionMap AddActionMap(string n) { var m = new InputActionMap(n); actionMaps.Add(m); return m; }
-        public InputActionMap FindActionMap(string n, bool throwIfNotFound = false) => actionMaps.FirstOrDefault(m => m.name == n) ?? (throwIfNotFound ? throw new ArgumentException(n) : null);
         public void Enable() { foreach (var m in actionMaps) m.Enable(); }
         public void Disable() { foreach (var m in actionMaps) m.Disable(); }
     }

@@ -15,7 +15,7 @@ using UnityEngine.SceneManagement;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp }
 
     public struct FixedString64Bytes : IEquatable<FixedString64Bytes>
     {
@@ -39,27 +39,26 @@ namespace Unity.Netcode
     [AttributeUsage(AttributeTargets.Method)] public class RpcAttribute : Attribute { public bool RequireOwnership; public RpcAttribute(SendTo target) { } }
     [AttributeUsage(AttributeTargets.Method)] public class ServerRpcAttribute : Attribute { public bool RequireOwnership = true; }
     [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
-    public enum SendTo { Owner, NotOwner, Server, NotServer, Me, NotMe, Everyone, ClientsAndHost, Authority, NotAuthority, SpecifiedInParams }
+    public enum SendTo { Owner, Server, Everyone, SpecifiedInParams }
     public enum RpcTargetUse { Temp, Persistent }
-    public class BaseRpcTarget { internal ulong[] ids; }
-    public static class RpcTarget { public static BaseRpcTarget Single(ulong id, RpcTargetUse use) => new() { ids = new[] { id } }; }
+    public class BaseRpcTarget { }
+    public static class RpcTarget { public static BaseRpcTarget Single(ulong id, RpcTargetUse use) => new(); }
     public struct RpcSendParams { public BaseRpcTarget Target; }
+    public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
+    public struct ClientRpcParams { public ClientRpcSendParams Send; }
     public struct RpcParams
     {
         public RpcSendParams Send;
         public static implicit operator RpcParams(BaseRpcTarget t) => new() { Send = new RpcSendParams { Target = t } };
     }
-    public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
-    public struct ClientRpcParams { public ClientRpcSendParams Send; }
 
+    public interface INetworkSerializeByMemcpy { }
     public enum NetworkVariableReadPermission { Everyone, Owner }
     public enum NetworkVariableWritePermission { Server, Owner }
 
-    public interface INetworkSerializeByMemcpy { }
     public interface IReaderWriter
     {
         bool IsReader { get; }
-        bool IsWriter { get; }
         void Value(ref object v, Type t);
     }
     public interface INetworkSerializable { void NetworkSerialize<T>(BufferSerializer<T> serializer) where T : IReaderWriter; }
@@ -70,17 +69,13 @@ namespace Unity.Netcode
         readonly T rw;
         public BufferSerializer(T rw) { this.rw = rw; }
         public bool IsReader => rw.IsReader;
-        public bool IsWriter => rw.IsWriter;
         void V<TV>(ref TV v) { object o = v; rw.Value(ref o, typeof(TV)); v = (TV)o; }
         public void SerializeValue(ref int v) => V(ref v);
-        public void SerializeValue(ref uint v) => V(ref v);
         public void SerializeValue(ref ushort v) => V(ref v);
-        public void SerializeValue(ref ulong v) => V(ref v);
         public void SerializeValue(ref float v) => V(ref v);
         public void SerializeValue(ref bool v) => V(ref v);
         public void SerializeValue(ref string v) => V(ref v);
         public void SerializeValue(ref Color v) => V(ref v);
-        public void SerializeValue(ref Vector3 v) => V(ref v);
         public void SerializeValue<TS>(ref TS v) where TS : INetworkSerializable, new()
         {
             if (IsReader) v = new TS();
@@ -94,7 +89,6 @@ namespace Unity.Netcode
         public ByteReaderWriter(BinaryReader r) { this.r = r; }
         public ByteReaderWriter(BinaryWriter w) { this.w = w; }
         public bool IsReader => r != null;
-        public bool IsWriter => w != null;
         public void Value(ref object v, Type t)
         {
             if (w != null)
@@ -102,25 +96,19 @@ namespace Unity.Netcode
                 switch (v)
                 {
                     case int i: w.Write(i); break;
-                    case uint u: w.Write(u); break;
                     case ushort s: w.Write(s); break;
-                    case ulong l: w.Write(l); break;
                     case float f: w.Write(f); break;
                     case bool b: w.Write(b); break;
                     case Color c: w.Write(c.r); w.Write(c.g); w.Write(c.b); w.Write(c.a); break;
-                    case Vector3 p: w.Write(p.x); w.Write(p.y); w.Write(p.z); break;
                     default: w.Write((string)v ?? ""); break;
                 }
                 return;
             }
             if (t == typeof(int)) v = r.ReadInt32();
-            else if (t == typeof(uint)) v = r.ReadUInt32();
             else if (t == typeof(ushort)) v = r.ReadUInt16();
-            else if (t == typeof(ulong)) v = r.ReadUInt64();
             else if (t == typeof(float)) v = r.ReadSingle();
             else if (t == typeof(bool)) v = r.ReadBoolean();
             else if (t == typeof(Color)) v = new Color(r.ReadSingle(), r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-            else if (t == typeof(Vector3)) v = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
             else v = r.ReadString();
         }
     }
@@ -136,7 +124,6 @@ namespace Unity.Netcode
             w.Flush();
         }
         public byte[] ToArray() => ms.ToArray();
-        public int Length => (int)ms.Length;
         public void Dispose() { }
     }
 
@@ -160,10 +147,8 @@ namespace Unity.Netcode
         public delegate void OnValueChangedDelegate(T previousValue, T newValue);
         public OnValueChangedDelegate OnValueChanged;
         T value;
-        public NetworkVariableReadPermission ReadPerm { get; }
-        public NetworkVariableWritePermission WritePerm { get; }
         public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
-        { this.value = value; ReadPerm = readPerm; WritePerm = writePerm; }
+        => this.value = value;
         public T Value
         {
             get => value;
@@ -178,9 +163,9 @@ namespace Unity.Netcode
 
     public struct NetworkListEvent<T>
     {
-        public enum EventType { Add, Insert, Remove, RemoveAt, Value, Clear, Full }
+        public enum EventType { Add, RemoveAt, Value, Clear }
         public EventType Type;
-        public T Value, PreviousValue;
+        public T Value;
         public int Index;
     }
 
@@ -189,19 +174,17 @@ namespace Unity.Netcode
         public delegate void OnListChangedDelegate(NetworkListEvent<T> changeEvent);
         public event OnListChangedDelegate OnListChanged;
         readonly List<T> list = new();
-        public NetworkList() { }
         public NetworkList(IEnumerable<T> values = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
         { if (values != null) list.AddRange(values); }
         public int Count => list.Count;
         public T this[int i]
         {
             get => list[i];
-            set { var old = list[i]; list[i] = value; Raise(NetworkListEvent<T>.EventType.Value, value, i, old); }
+            set { list[i] = value; Raise(NetworkListEvent<T>.EventType.Value, value, i); }
         }
-        void Raise(NetworkListEvent<T>.EventType t, T v, int i, T prev = default) => OnListChanged?.Invoke(new NetworkListEvent<T> { Type = t, Value = v, Index = i, PreviousValue = prev });
+        void Raise(NetworkListEvent<T>.EventType t, T v, int i) => OnListChanged?.Invoke(new NetworkListEvent<T> { Type = t, Value = v, Index = i });
         public void Add(T v) { list.Add(v); Raise(NetworkListEvent<T>.EventType.Add, v, list.Count - 1); }
         public void RemoveAt(int i) { var v = list[i]; list.RemoveAt(i); Raise(NetworkListEvent<T>.EventType.RemoveAt, v, i); }
-        public bool Remove(T v) { int i = list.IndexOf(v); if (i < 0) return false; list.RemoveAt(i); Raise(NetworkListEvent<T>.EventType.Remove, v, i); return true; }
         public void Clear() { list.Clear(); Raise(NetworkListEvent<T>.EventType.Clear, default, -1); }
         public IEnumerator<T> GetEnumerator() => list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
@@ -211,8 +194,7 @@ namespace Unity.Netcode
     {
         public double Time { get; }
         public float TimeAsFloat => (float)Time;
-        public int Tick { get; }
-        public NetworkTime(uint tickRate, double time) { Time = time; Tick = (int)(time * tickRate); }
+        public NetworkTime(double time) { Time = time; }
     }
 
     public class NetworkTickSystem { public uint TickRate { get; internal set; } = 30; }
@@ -227,12 +209,8 @@ namespace Unity.Netcode
     {
         public byte[] ConnectionData = new byte[0];
         public bool ConnectionApproval;
-        public GameObject PlayerPrefab;
         public uint TickRate = 30;
-        public NetworkTransport NetworkTransport;
     }
-
-    public abstract class NetworkTransport : MonoBehaviour { }
 
     public enum SceneEventProgressStatus { None, Started, SceneNotLoaded, ServerOnlyAction, InvalidSceneName }
 
@@ -252,7 +230,7 @@ namespace Unity.Netcode
         {
             if (!nm.IsServer) return SceneEventProgressStatus.ServerOnlyAction;
             loading = name;
-            SceneManager.LoadScene(name, mode);
+            SceneManager.LoadScene(name);
             foreach (var id in nm.ConnectedClients.Keys.ToList()) OnLoad?.Invoke(id, name, mode, new AsyncOperation());
             return SceneEventProgressStatus.Started;
         }
@@ -288,7 +266,7 @@ namespace Unity.Netcode
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
 
-        public NetworkTime ServerTime => new(NetworkConfig.TickRate, IsListening || IsClient ? Time.timeAsDouble - startedAt : 0);
+        public NetworkTime ServerTime => new(IsListening || IsClient ? Time.timeAsDouble - startedAt : 0);
         double startedAt;
         ulong nextClientId = 1;
         float clientFailAt = -1;
@@ -300,9 +278,6 @@ namespace Unity.Netcode
         public class ConnectionApprovalResponse
         {
             public bool Approved, CreatePlayerObject, Pending;
-            public uint? PlayerPrefabHash;
-            public Vector3? Position;
-            public Quaternion? Rotation;
             public string Reason;
         }
 
@@ -381,7 +356,7 @@ namespace Unity.Netcode
             var req = new ConnectionApprovalRequest { ClientNetworkId = id, Payload = payload };
             var res = new ConnectionApprovalResponse();
             if (NetworkConfig.ConnectionApproval && ConnectionApprovalCallback != null) ConnectionApprovalCallback(req, res);
-            else { res.Approved = true; res.CreatePlayerObject = NetworkConfig.PlayerPrefab != null; }
+            else res.Approved = true;
             pending.Add((id, req, res));
             ProcessApprovals();
         }
@@ -401,11 +376,6 @@ namespace Unity.Netcode
                 }
                 ConnectedClients[p.id] = new NetworkClient { ClientId = p.id };
                 if (p.id == LocalClientId) IsConnectedClient = true;
-                if (p.res.CreatePlayerObject && NetworkConfig.PlayerPrefab != null)
-                {
-                    var go = Instantiate(NetworkConfig.PlayerPrefab, p.res.Position ?? Vector3.zero, p.res.Rotation ?? Quaternion.identity);
-                    go.GetComponent<NetworkObject>().SpawnAsPlayerObject(p.id);
-                }
                 OnClientConnectedCallback?.Invoke(p.id);
             }
         }
@@ -449,7 +419,7 @@ namespace Unity.Netcode
         {
             foreach (var no in FindObjectsByType<NetworkObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
                 if (!no.IsSpawned && no.transform.parent?.GetComponentInParent<NetworkObject>() == null && no.IsSceneObject != false)
-                { no.IsSceneObject = true; no.SpawnInternal(0, false, no.gameObject.scene.name != "DontDestroyOnLoad"); }
+                { no.IsSceneObject = true; no.SpawnInternal(0, false, no.gameObject.sceneName != UnityEngine.SceneManagement.SceneManager.DontDestroyScene); }
         }
 
         internal static ulong NextObjectId() => nextObjectId++;
@@ -512,7 +482,6 @@ namespace Unity.Netcode
             transform.SetParent(parent, worldPositionStays);
             return true;
         }
-        public bool TrySetParent(NetworkObject parent, bool worldPositionStays = true) => TrySetParent(parent ? parent.transform : null, worldPositionStays);
 
         internal static void TransformParentChanged(Transform t)
         {
@@ -528,7 +497,6 @@ namespace Unity.Netcode
         readonly ulong id;
         public NetworkObjectReference(NetworkObject o) { id = o.NetworkObjectId; }
         public static implicit operator NetworkObjectReference(NetworkObject o) => new(o);
-        public static implicit operator NetworkObjectReference(GameObject g) => new(g.GetComponent<NetworkObject>());
         public bool TryGet(out NetworkObject o, NetworkManager nm = null) => NetworkManager.spawned.TryGetValue(id, out o);
     }
 
@@ -539,7 +507,6 @@ namespace Unity.Netcode
         public NetworkObject NetworkObject => netObj ? netObj : netObj = GetComponentInParent<NetworkObject>();
         public bool IsServer => NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer;
         public bool IsHost => NetworkManager.Singleton != null && NetworkManager.Singleton.IsHost;
-        public bool IsClient => NetworkManager.Singleton != null && NetworkManager.Singleton.IsClient;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
         public bool IsSpawned { get; private set; }
         public ulong OwnerClientId => NetworkObject ? NetworkObject.OwnerClientId : 0;
@@ -554,11 +521,11 @@ namespace Unity.Netcode
 
 namespace Unity.Netcode.Transports.UTP
 {
-    public class UnityTransport : NetworkTransport
+    public class UnityTransport : MonoBehaviour
     {
-        public struct ConnectionAddressData { public string Address; public ushort Port; public string ServerListenAddress; }
+        public struct ConnectionAddressData { public string Address; public ushort Port; }
         public ConnectionAddressData ConnectionData = new() { Address = "127.0.0.1", Port = 7777 };
-        public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null)
-            => ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
+        public void SetConnectionData(string ipv4Address, ushort port)
+            => ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port };
     }
 }

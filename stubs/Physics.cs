@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics (UnityEngine): box, sphere and capsule colliders as world-space
+// Stand-in for Unity's physics (UnityEngine): box and capsule colliders as world-space
 // boxes, rigidbodies whose velocity moves them each fixed step until a static solid collider stops
 // them, overlap and ray queries with layer masks, and trigger/collision messages when colliders
 // start or stop overlapping. No dynamics.
@@ -9,15 +9,13 @@ using System.Linq;
 namespace UnityEngine
 {
     [Flags]
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126 }
+    public enum RigidbodyConstraints { FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity;
         public RigidbodyConstraints constraints;
-        public bool isKinematic;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
     }
 
     public abstract class Collider : Component
@@ -48,19 +46,12 @@ namespace UnityEngine
         protected override Vector3 LocalHalf => size / 2;
         protected override Vector3 LocalCenter => center;
     }
-    public class SphereCollider : Collider
-    {
-        public float radius = 0.5f; public Vector3 center;
-        protected override Vector3 LocalHalf => Vector3.one * radius;
-        protected override Vector3 LocalCenter => center;
-    }
     public class CapsuleCollider : Collider
     {
         public float radius = 0.5f, height = 2; public Vector3 center;
         protected override Vector3 LocalHalf => new(radius, MathF.Max(height / 2, radius), radius);
         protected override Vector3 LocalCenter => center;
     }
-    public class MeshCollider : BoxCollider { }
 
     public struct RaycastHit
     {
@@ -74,7 +65,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public static class Physics
@@ -169,13 +159,6 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.MaxValue, int mask = ~0) => RaycastAll(ray.origin, ray.direction, maxDistance, mask);
-        public static bool Raycast(Vector3 origin, Vector3 dir, out RaycastHit hit, float maxDistance = float.MaxValue, int mask = ~0)
-        {
-            var all = RaycastAll(origin, dir, maxDistance, mask);
-            hit = all.FirstOrDefault();
-            return all.Length > 0;
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.MaxValue, int mask = ~0) => Raycast(ray.origin, ray.direction, out hit, maxDistance, mask);
         public static int RaycastNonAlloc(Vector3 origin, Vector3 dir, RaycastHit[] results, float maxDistance = float.MaxValue, int mask = ~0)
         {
             var all = RaycastAll(origin, dir, maxDistance, mask);
@@ -196,7 +179,7 @@ namespace UnityEngine
             var statics = Object.FindObjectsOfType<Collider>().Where(c => Solid(c) && c.attachedRigidbody == null).ToList();
             foreach (var rb in Object.FindObjectsOfType<Rigidbody>())
             {
-                if (rb.isKinematic || (rb.constraints & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition) continue;
+                if ((rb.constraints & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition) continue;
                 var step = rb.velocity * Time.fixedDeltaTime;
                 foreach (var axis in new[] { new Vector3(step.x, 0, 0), new Vector3(0, step.y, 0), new Vector3(0, 0, step.z) })
                 {

@@ -21,18 +21,12 @@ namespace UnityEngine
         public Material(Material source) { name = source.name; foreach (var kv in source.props) props[kv.Key] = kv.Value; }
         /// <summary>Host side: a blank placeholder material.</summary>
         public Material(string name = "Material") { this.name = name; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string n, Color c) => props[Shader.PropertyToID(n)] = c;
-        public void SetColor(int id, Color c) => props[id] = c;
         public Color GetColor(string n) => props.TryGetValue(Shader.PropertyToID(n), out var v) ? (Color)v : default;
         public void SetFloat(string n, float f) => props[Shader.PropertyToID(n)] = f;
-        public void SetFloat(int id, float f) => props[id] = f;
         public float GetFloat(string n) => props.TryGetValue(Shader.PropertyToID(n), out var v) ? (float)v : 0;
-        public float GetFloat(int id) => props.TryGetValue(id, out var v) ? (float)v : 0;
         public void SetVector(string n, Vector4 v) => props[Shader.PropertyToID(n)] = v;
         public void SetVector(int id, Vector4 v) => props[id] = v;
-        public Vector4 GetVector(string n) => props.TryGetValue(Shader.PropertyToID(n), out var v) ? (Vector4)v : default;
-        public Vector4 GetVector(int id) => props.TryGetValue(id, out var v) ? (Vector4)v : default;
     }
 
     public class Mesh : Object { }
@@ -43,11 +37,9 @@ namespace UnityEngine
     {
         [SerializeField] Material[] shared = { new Material("Default") };
         bool instanced;
-        public bool enabled = true;
         public bool allowOcclusionWhenDynamic = true;
         /// <summary>Host side: the renderer's assets before any per-renderer copy is made.</summary>
         public Material[] sharedMaterials { get => shared; set { shared = value; instanced = false; } }
-        public Material sharedMaterial { get => shared[0]; set { shared = new[] { value }; instanced = false; } }
         void Instance() { if (!instanced) { shared = shared.Select(m => m == null ? null : new Material(m)).ToArray(); instanced = true; } }
         /// <summary>Reading gives this renderer's own copies, as in Unity.</summary>
         public Material material { get { Instance(); return shared[0]; } set { shared = new[] { value }; instanced = true; } }
@@ -63,7 +55,7 @@ namespace UnityEngine
         public void SetPosition(int i, Vector3 p) { if (i >= points.Length) positionCount = i + 1; points[i] = p; }
     }
 
-    public class Light : Behaviour { public float intensity = 1; public Color color = Color.white; }
+    public class Light : Behaviour { }
 
     public class Camera : Behaviour
     {
@@ -93,11 +85,8 @@ namespace UnityEngine
         public float clipLength = 1;
         public static int StringToHash(string n) => Shader.PropertyToID("anim:" + n);
         public void SetFloat(int id, float v) => parameters[id] = v;
-        public void SetFloat(string n, float v) => SetFloat(StringToHash(n), v);
         public void SetBool(int id, bool v) => parameters[id] = v;
-        public void SetBool(string n, bool v) => SetBool(StringToHash(n), v);
         public void SetTrigger(int id) { parameters[id] = true; stateStart = Time.time; }
-        public void SetTrigger(string n) => SetTrigger(StringToHash(n));
         /// <summary>Host side: whether the trigger was set (it stays set, as no state machine consumes it here).</summary>
         public bool IsTriggerSet(int id) => parameters.TryGetValue(id, out var v) && v is bool b && b;
         public float GetLayerWeight(int layer) => layers.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
@@ -116,7 +105,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1, time;
-        public bool loop, playOnAwake;
+        public bool loop;
         bool playing;
         float startedAt;
         public bool isPlaying => playing && (loop || clip == null || Time.time - startedAt < clip.length / MathF.Max(0.01f, MathF.Abs(pitch)));
@@ -124,7 +113,6 @@ namespace UnityEngine
         public readonly List<AudioClip> oneShots = new();
         public void Play() { playing = true; startedAt = Time.time; }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
         public void PlayOneShot(AudioClip c, float volumeScale = 1) => oneShots.Add(c);
     }
 
@@ -143,25 +131,23 @@ namespace UnityEngine
         public static void DrawMesh(Mesh m, Vector3 p, Quaternion r, Vector3 s) { }
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; private set; } = FullScreenMode.Windowed;
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
     public static class Cursor { public static CursorLockMode lockState; public static bool visible = true; }
 
-    public enum RuntimePlatform { WindowsPlayer, LinuxPlayer, OSXPlayer, Android, IPhonePlayer, WindowsEditor, LinuxEditor }
+    public enum RuntimePlatform { LinuxPlayer, Android }
     public static class Application
     {
         /// <summary>The host may set it (for example to Android).</summary>
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public static int targetFrameRate = -1;
-        public static bool isPlaying = true;
         public static string persistentDataPath => Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(Path.GetTempPath(), "backrooms-game");
     }
 
@@ -199,9 +185,7 @@ namespace UnityEngine
             File.WriteAllLines(FilePath, V.Select(kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value)));
         }
         static void Set(string k, string v) { V[k] = v; Save(); }
-        public static bool HasKey(string k) => V.ContainsKey(k);
         public static void DeleteKey(string k) { V.Remove(k); Save(); }
-        public static void DeleteAll() { V.Clear(); Save(); }
         public static void SetInt(string k, int v) => Set(k, v.ToString());
         public static void SetFloat(string k, float v) => Set(k, v.ToString(System.Globalization.CultureInfo.InvariantCulture));
         public static void SetString(string k, string v) => Set(k, v);
@@ -222,11 +206,9 @@ namespace UnityEngine.VFX
 {
     public class VisualEffect : Behaviour
     {
-        public bool playing { get; private set; }
-        readonly Dictionary<string, Gradient> gradients = new();
-        public void Play() => playing = true;
-        public void Stop() => playing = false;
-        public void SetGradient(string n, Gradient g) => gradients[n] = g;
+        public void Play() { }
+        public void Stop() { }
+        public void SetGradient(string n, Gradient g) { }
     }
 }
 

@@ -34,6 +34,8 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) { int i = listeners.FindLastIndex(x => x.Equals(d)); if (i >= 0) listeners.RemoveAt(i); }
         public void RemoveAllListeners() => listeners.Clear();
+        /// <summary>As in Unity, a listener whose target object was destroyed is not called.</summary>
+        protected List<Delegate> Live() => listeners.Where(d => d.Target is not Object o || o).ToList();
 
         protected void Fire(params object[] args)
         {
@@ -53,29 +55,27 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction a) => Add(a);
-        public void RemoveListener(UnityAction a) => Remove(a);
-        public void Invoke() { Fire(); foreach (UnityAction a in listeners.ToList()) a(); }
+        public void Invoke() { Fire(); foreach (UnityAction a in Live()) a(); }
     }
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> a) => Add(a);
         public void RemoveListener(UnityAction<T0> a) => Remove(a);
-        public void Invoke(T0 x) { Fire(x); foreach (UnityAction<T0> a in listeners.ToList()) a(x); }
+        public void Invoke(T0 x) { Fire(x); foreach (UnityAction<T0> a in Live()) a(x); }
     }
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> a) => Add(a);
         public void RemoveListener(UnityAction<T0, T1> a) => Remove(a);
-        public void Invoke(T0 x, T1 y) { Fire(x, y); foreach (UnityAction<T0, T1> a in listeners.ToList()) a(x, y); }
+        public void Invoke(T0 x, T1 y) { Fire(x, y); foreach (UnityAction<T0, T1> a in Live()) a(x, y); }
     }
     [Serializable]
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> a) => Add(a);
-        public void RemoveListener(UnityAction<T0, T1, T2> a) => Remove(a);
-        public void Invoke(T0 x, T1 y, T2 z) { Fire(x, y, z); foreach (UnityAction<T0, T1, T2> a in listeners.ToList()) a(x, y, z); }
+        public void Invoke(T0 x, T1 y, T2 z) { Fire(x, y, z); foreach (UnityAction<T0, T1, T2> a in Live()) a(x, y, z); }
     }
 }
 
@@ -84,10 +84,10 @@ namespace UnityEngine.EventSystems
     public class BaseEventData { }
     public class PointerEventData : BaseEventData
     {
-        public Vector2 delta, position;
+        public Vector2 delta;
         public PointerEventData(EventSystem es = null) { }
     }
-    public class EventSystem : MonoBehaviour { public static EventSystem current; }
+    public class EventSystem : MonoBehaviour { }
     public class UIBehaviour : MonoBehaviour { }
     public interface IEventSystemHandler { }
     public interface IPointerMoveHandler : IEventSystemHandler { void OnPointerMove(PointerEventData e); }
@@ -138,18 +138,15 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public class TMP_Text : UnityEngine.UI.MaskableGraphic { public string text = ""; public float fontSize = 36; }
+    public class TMP_Text : UnityEngine.UI.MaskableGraphic { public string text = ""; }
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_InputField : UnityEngine.UI.Selectable
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new();
-        public OnChangeEvent onValueChanged = new();
         [SerializeField] string m_Text = "";
-        public string text { get => m_Text; set { value ??= ""; if (m_Text == value) return; m_Text = value; onValueChanged.Invoke(value); } }
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
         public void SetTextWithoutNotify(string v) => m_Text = v ?? "";
         /// <summary>Host side: the user typed this and left the field.</summary>
         public void TypeAndEndEdit(string v) { text = v; onEndEdit.Invoke(m_Text); }
@@ -157,15 +154,13 @@ namespace TMPro
 
     public class TMP_Dropdown : UnityEngine.UI.Selectable
     {
-        [Serializable] public class OptionData { public string text; public Sprite image; public OptionData() { } public OptionData(string t) { text = t; } }
-        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+        [Serializable] public class OptionData { public string text; public OptionData(string t) { text = t; } }
         public List<OptionData> options = new();
-        public DropdownEvent onValueChanged = new();
         [SerializeField] int m_Value;
         public int value
         {
             get => m_Value;
-            set { int v = options.Count == 0 ? value : Math.Clamp(value, 0, options.Count - 1); if (m_Value == v) return; m_Value = v; onValueChanged.Invoke(v); }
+            set => m_Value = options.Count == 0 ? value : Math.Clamp(value, 0, options.Count - 1);
         }
         public void SetValueWithoutNotify(int v) => m_Value = v;
     }
