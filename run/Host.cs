@@ -1,7 +1,9 @@
 // The host's input and screen: a plain line is typed into the game's console; a line starting with
 // "/" is host input (keys, sticks, clicks, fields, remote players, waiting, printing the screen).
 // What a screen would show is written to the output: the console log as it grows, the on-screen
-// messages, the end-of-round text, and on "/screen" the visible texts, the players, keys and timer.
+// messages, the end-of-round text, and on "/screen" the visible texts and form fields, the players,
+// the key and powerup bars, the keys, powerups, escape zones and doors in the world, the minimap,
+// the smiler-close indicator and the timer.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,9 +27,10 @@ public class Host
     string lastEnd = "";
 
     public const string Usage =
-        "host lines: /hold <control> <seconds> | /press <control> | /move <x> <y> | /look <dx> <dy> (one frame) | /click <button> | " +
-        "/type <field> <text> | /toggle <toggle> <0|1> | /select <dropdown> <index> | /join <name> <character 0-4> [look r,g,b] | " +
-        "/leave <client id> | /wait <seconds> | /scroll <amount> | /drag <dx> <dy> | /upnp <port> | /screen";
+        "host lines: /hold <control> <seconds> | /press <control> | /down <control> | /up <control> | /move <x> <y> | " +
+        "/look <dx> <dy> (one frame) | /click <button> | /type <field> <text> | /toggle <toggle> <0|1> | /select <dropdown> <index> | " +
+        "/join <name> <character 0-4> [look r,g,b] | /leave <client id> | /put <client id> <x> <y> <z> | /wait <seconds> | " +
+        "/scroll <amount> | /drag <dx> <dy> | /upnp <port> | /screen";
 
     public Host(Action<string> write)
     {
@@ -88,6 +91,12 @@ public class Host
                 case "press":
                     Hold(a[1], FrameTime);
                     break;
+                case "down":
+                    Down(a[1]);
+                    break;
+                case "up":
+                    Up(a[1]);
+                    break;
                 case "move":
                     InputSystemHost.Set("<Gamepad>/leftStick", new Vector2(F(a[1]), F(a[2])));
                     break;
@@ -116,6 +125,12 @@ public class Host
                     break;
                 case "leave":
                     NetworkManager.Singleton.RemotePlayerLeave(ulong.Parse(a[1]));
+                    break;
+                case "put":
+                    // A remote player's own client moves its body; here the host does it for them.
+                    if (!NetworkManager.Singleton.ConnectedClients.TryGetValue(ulong.Parse(a[1]), out var client) || client.PlayerObject == null)
+                        throw new ArgumentException("no player " + a[1]);
+                    client.PlayerObject.transform.position = new Vector3(F(a[2]), F(a[3]), F(a[4]));
                     break;
                 case "wait":
                     Wait(F(a[1]));
@@ -156,13 +171,22 @@ public class Host
 
     static void Hold(string control, float seconds)
     {
-        string path = ControlPath(control);
-        var key = LegacyKey(control);
-        InputSystemHost.Press(path);
-        if (key.HasValue) Input.PressKey(key.Value);
+        Down(control);
         Wait(seconds);
-        InputSystemHost.Release(path);
-        if (key.HasValue) Input.ReleaseKey(key.Value);
+        Up(control);
+    }
+
+    /// <summary>The control goes down and stays held across lines until /up.</summary>
+    static void Down(string control)
+    {
+        InputSystemHost.Press(ControlPath(control));
+        if (LegacyKey(control) is KeyCode key) Input.PressKey(key);
+    }
+
+    static void Up(string control)
+    {
+        InputSystemHost.Release(ControlPath(control));
+        if (LegacyKey(control) is KeyCode key) Input.ReleaseKey(key);
     }
 
     static Color? ParseColor(string s)
@@ -174,7 +198,8 @@ public class Host
     /// <summary>A remote player's join request, with its look (body colour) if given.</summary>
     public static ulong RemoteJoin(string name, int character, Color? body = null)
     {
-        var look = CharacterAppearance.instance ? CharacterAppearance.instance.GetDefaultColoring() : default;
+        // A remote client sends the look stored on its own machine: the default one here.
+        var look = World.DefaultLook();
         if (body.HasValue) look.bodyCol = body.Value;
         using var writer = new FastBufferWriter(256, Allocator.Temp);
         writer.WriteNetworkSerializable(new ClientConnectionData { playerName = name, playerCharacterSelection = character, playerLook = look, serverIP = "", serverPort = 7777 });
@@ -229,20 +254,50 @@ public class Host
             lines.Add($"  text {t.name}: {t.text}");
         foreach (var t in Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "" && t.color.a > 0.01f))
             lines.Add($"  text {t.name}: {t.text}");
+        foreach (var t in Object.FindObjectsOfType<Toggle>())
+            lines.Add($"  toggle {t.name}: {(t.isOn ? "on" : "off")}");
+        var consoleInput = DebugController.instance ? DebugController.instance.Get<TMP_InputField>("inputField") : null;
+        foreach (var f in Object.FindObjectsOfType<TMP_InputField>().Where(f => f != consoleInput))
+            lines.Add($"  field {f.name}: {f.text}");
+        foreach (var d in Object.FindObjectsOfType<TMP_Dropdown>())
+            lines.Add($"  dropdown {d.name}: {(d.value < d.options.Count ? d.options[d.value].text : d.value.ToString())}");
         var nm = NetworkManager.Singleton;
         if (nm != null)
             foreach (var client in nm.ConnectedClients.Values.Where(c => c.PlayerObject != null))
             {
                 var state = client.PlayerObject.GetComponent<PlayerNetworkStateManager>();
                 string name = ServerPlayerStatsController.instance ? ServerPlayerStatsController.instance.ClientIdToNameAllCLients(client.ClientId) : "?";
+                var body = client.PlayerObject.GetComponentInChildren<BodyColorManager>();
                 lines.Add($"  player {client.ClientId} \"{name}\" {state.PlayerType} at {client.PlayerObject.transform.position} " +
-                          (state.IsAlive ? "alive" : "dead") + (state.IsInvincible.Value ? " invincible" : ""));
+                          (state.IsAlive ? "alive" : "dead") + (state.IsInvincible.Value ? " invincible" : "") +
+                          (body ? " body " + body.GetBodyMaterial().GetColor("_BaseColor") : ""));
             }
         if (KeyUIHandler.Instance)
         {
             var slots = KeyUIHandler.Instance.transform.Find("Keys").Cast<Transform>().ToList();
             lines.Add($"  keys found: {slots.Count(s => s.GetComponent<Image>().sprite != null)} of {slots.Count}");
+            if (slots.Count > 0) lines.Add("  key bar: " + string.Join(", ", slots.Select(s => s.GetComponent<Image>().sprite?.name ?? "empty")));
         }
+        foreach (var e in Object.FindObjectsOfType<UIPowerUpEntry>().OrderBy(e => int.Parse(e.Get<TMP_Text>("numberText").text)))
+            lines.Add($"  powerup bar slot {e.Get<TMP_Text>("numberText").text}: {e.Get<Image>("powerupThumbnail").sprite.name.Replace(" icon", "")}");
+        foreach (var k in Object.FindObjectsOfType<NetworkedKey>())
+            lines.Add($"  {(KeyType)k.KeyType} key at {k.transform.position}");
+        foreach (var p in Object.FindObjectsOfType<PowerupBehaviour>().Where(p => p.GetComponent<CapsuleCollider>().enabled))
+            lines.Add($"  powerup {p.Get<PowerupType>("powerupType")} at {p.transform.position}");
+        foreach (var z in Object.FindObjectsOfType<SafeArea>())
+            lines.Add($"  escape zone at {z.transform.position}");
+        foreach (var d in Object.FindObjectsOfType<NetworkedDoor>())
+            lines.Add($"  door at {d.transform.position}: {(d.isOpen.Value ? "open" : "shut")}");
+        if (MapController.Instance)
+            foreach (Transform point in MapController.Instance.Map)
+            {
+                var c = point.GetComponent<Image>().color;
+                lines.Add($"  minimap point {c with { a = 1 }} at {(Vector2)point.localPosition} " + (c.a > 0 ? "shown" : "hidden"));
+            }
+        var indicator = SmilerCloseIndicator.Instance;
+        if (indicator && indicator.Get<Transform>("aimPivot"))
+            lines.Add($"  smiler-close indicator: left {indicator.Get<Material>("leftMaterial").GetFloat("_CurrentScroll"):F2}, " +
+                      $"right {indicator.Get<Material>("rightMaterial").GetFloat("_CurrentScroll"):F2} (1 is none, lower is stronger)");
         if (TimerManager.instance) lines.Add("  timer: " + TimerManager.instance.Get<TMP_Text>("timerText").text);
         return string.Join("\n", lines);
     }

@@ -247,11 +247,10 @@ public class JobTests : GameTest
         Assert.True(walked > 2.5f);
         Assert.Equal(MoveDirection.FORWARD, Local.GetComponent<PlayerMovementAudioManager>().Get<NetworkVariable<MoveDirection>>("isForwardComponentPresent").Value);
         Assert.True(State(0).Speed.Value > 0);
-        InputSystemHostPress("<Keyboard>/leftShift");
-        Line("/hold w 1");
+        Line("/down leftShift", "/hold w 1");
         Assert.True(Local.transform.position.z - walked > walked);
         Assert.True(Find<AudioSource>("RunSteps").isPlaying);
-        UnityEngine.InputSystem.InputSystemHost.Release("<Keyboard>/leftShift");
+        Line("/up leftShift");
         Line("/hold s 0.5");
         Assert.Equal(0.7f, Find<AudioSource>("WalkSteps").pitch);
         Wait(1f);
@@ -259,18 +258,16 @@ public class JobTests : GameTest
         Wait(0.25f);
         Assert.True(Local.transform.position.y > 0.5f);
         Wait(1f);
-        InputSystemHostPress("<Keyboard>/c");
+        Line("/down c");
         Wait(0.5f);
         Assert.Equal(1.25f, Local.GetComponent<CapsuleCollider>().height);
-        UnityEngine.InputSystem.InputSystemHost.Release("<Keyboard>/c");
+        Line("/up c");
         Wait(3f);
         Assert.InRange(Local.transform.position.y, 0f, 0.05f);
         Line("/look 60 0");
         Assert.Equal(10f, movement.CamOrientation.y, 3);
         NoScriptErrors();
     }
-
-    static void InputSystemHostPress(string path) => UnityEngine.InputSystem.InputSystemHost.Press(path);
 
     [Fact]
     public void Job11_Keys()
@@ -377,8 +374,7 @@ public class JobTests : GameTest
         ulong human = Join("Bob", 0);
         ulong shielded = Join("Cat", 2);
         Line("setinv 0");
-        Player(human).transform.position = new Vector3(0, 0, 1);
-        Player(shielded).transform.position = new Vector3(0.3f, 0, 1);
+        Line($"/put {human} 0 0 1", $"/put {shielded} 0.3 0 1");
         State(shielded).SetIsInvincible(true);
         Wait(0.1f);
         Line("/press mouse.leftButton");
@@ -498,7 +494,7 @@ public class JobTests : GameTest
         HostAs(0);
         ulong smiler = Join("Bob", 1);
         ulong human = Join("Cat", 0);
-        Player(human).transform.position = new Vector3(50, 0, 0);
+        Line($"/put {human} 50 0 0");
         Wait(5.5f);
         var points = MapController.Instance.Map.Cast<Transform>().Select(t => t.GetComponent<Image>()).ToList();
         Assert.Equal(3, points.Count);
@@ -515,7 +511,7 @@ public class JobTests : GameTest
         HostAs(0);
         var left = SmilerCloseIndicator.Instance.Get<Material>("leftMaterial");
         var right = SmilerCloseIndicator.Instance.Get<Material>("rightMaterial");
-        Player(Join("Bob", 1)).transform.position = new Vector3(-5, 0, 0);
+        Line($"/put {Join("Bob", 1)} -5 0 0");
         Wait(1f);
         Assert.True(left.GetFloat("_CurrentScroll") < right.GetFloat("_CurrentScroll"));
         Assert.True(left.GetFloat("_CurrentScroll") < 1);

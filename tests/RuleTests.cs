@@ -165,7 +165,7 @@ public class RuleTests : GameTest
         Line("setinv 0");
         ulong smilerId = Join("Bob", 1);
         var smiler = Player(smilerId).GetComponent<PlayerSmiler>();
-        Player(smilerId).transform.position = new Vector3(0, 0, -1);
+        Line($"/put {smilerId} 0 0 -1");
         var powerups = Local.GetComponent<PlayerPowerupController>();
         powerups.Server_NewPowerupAquired(PowerupType.GAURDIAN_ANGLE);
         smiler.SmilerPressesAttackServerRpc(true);
