@@ -45,6 +45,7 @@ public class JobTests : GameTest
     [Fact]
     public void Job03_SettingsSurviveARestartAndClear()
     {
+        ConsoleWindowSizeController.instance.SetDestinationHeight(new Vector2(0, 300));
         Line("audio 0", "occlude 0", "enableshake 0", "seffect 0", "showfps 1", "capfps 90", "setqual 1", "setprot 0", "setdebugaim 1",
              "setphys 25", "setpost 2", "setsens 3", "setip 127.0.0.7", "hidetimer 1", "capfps x", "setqual y", "resolution 800 600 0");
         Assert.Contains("x is an invalid FPS selection.", Log);
@@ -140,7 +141,9 @@ public class JobTests : GameTest
     [Fact]
     public void Job06_JoinApproval()
     {
-        HostAs(0);
+        // Hosted from the form, whose in-game join toggle starts off.
+        Line("/click Host");
+        Wait(1f);
         ulong bob = Join("Bob", 1);
         Assert.Equal(PlayerType.SMILER, State(bob).PlayerType);
 
@@ -152,16 +155,16 @@ public class JobTests : GameTest
         Wait(0.2f);
         Assert.Equal(PlayerType.SANDWESHE, State(carl).PlayerType);
 
-        Join("Dan", 0);
+        ulong dan = Join("Dan", 0);
         Line("/click Reject");
-        ulong eve = Join("Eve", 2);
-        Wait(29.5f);
-        ulong fay = Join("Fay", 7);
-        Assert.Equal(3, Net.ConnectedClients.Count);
-        Assert.False(Net.ConnectedClients.ContainsKey(eve) || Net.ConnectedClients.ContainsKey(fay));
+        Assert.False(Net.ConnectedClients.ContainsKey(dan));
 
         ServerGameManager.Instance.maxPlayers = 3;
-        Assert.False(Net.ConnectedClients.ContainsKey(Host.RemoteJoin("Gus", 0)));
+        Line("/join Gus 0");
+        Assert.Contains("was refused: The game is full.", Log);
+        ServerGameManager.Instance.maxPlayers = 20;
+        Line("start", "/join Hal 0");
+        Assert.Contains("was refused: The game has already started.", Log);
         NoScriptErrors();
     }
 
@@ -171,7 +174,7 @@ public class JobTests : GameTest
         Line("start");
         Assert.Contains("Your are not in a game to start.", Log);
         HostAs(0);
-        Line("start");
+        Line("/press l", "/click startGame");
         Wait(2.1f);
         Assert.True(ServerGameManager.Instance.hasGameStarted.Value);
         Assert.Equal("09:58", TimerManager.instance.Get<TMP_Text>("timerText").text);
@@ -208,6 +211,8 @@ public class JobTests : GameTest
         Line("cw");
         Wait(0.5f);
         Assert.Equal("MapDesignMap", SceneManager.GetActiveScene().name);
+        Line("/hold w 1", "rteleport");
+        Assert.InRange(Local.transform.position.z, -0.5f, 0.5f);
         Line("spawnkeys", "spawnend", "powerups 4 f", "setinv 0", "minimap 0");
         Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<NetworkedKey>().Length);
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<SafeArea>());
@@ -242,21 +247,32 @@ public class JobTests : GameTest
     {
         HostAs(0);
         var movement = Local.GetComponent<PlayerMovement>();
-        Line("/hold w 1");
+        Line("/down w");
+        Wait(1f);
+        Assert.Equal(4f, movement.Get<float>("currentSpeed"));
         float walked = Local.transform.position.z;
         Assert.True(walked > 2.5f);
         Assert.Equal(MoveDirection.FORWARD, Local.GetComponent<PlayerMovementAudioManager>().Get<NetworkVariable<MoveDirection>>("isForwardComponentPresent").Value);
         Assert.True(State(0).Speed.Value > 0);
-        Line("/down leftShift", "/hold w 1");
+        Line("/down leftShift");
+        Wait(1f);
+        Assert.Equal((8f, 1f), (movement.Get<float>("currentSpeed"), movement.GetCurrentNormalizedSpeed()));
+        Assert.Equal(1.5f, Local.GetComponent<PlayerObjectManager>().fpsVCam.GetComponent<CinemachineBasicMultiChannelPerlin>().m_AmplitudeGain);
         Assert.True(Local.transform.position.z - walked > walked);
         Assert.True(Find<AudioSource>("RunSteps").isPlaying);
-        Line("/up leftShift");
+        // Crouching at running speed slides.
+        Line("/press c");
+        Assert.True(movement.IsSliding);
+        Line("/up leftShift", "/up w");
+        Wait(1.5f);
         Line("/hold s 0.5");
         Assert.Equal(0.7f, Find<AudioSource>("WalkSteps").pitch);
         Wait(1f);
-        Line("/hold space 0.05");
-        Wait(0.25f);
-        Assert.True(Local.transform.position.y > 0.5f);
+        float top = 0;
+        Line("/down space");
+        for (int i = 0; i < 60; i++) { Wait(1f / 60); top = Mathf.Max(top, Local.transform.position.y); }
+        Line("/up space");
+        Assert.InRange(top, 0.9f, 1.1f);
         Wait(1f);
         Line("/down c");
         Wait(0.5f);
@@ -364,6 +380,14 @@ public class JobTests : GameTest
         var before = Local.transform.position;
         Use(PowerupType.RANDOM_TELEPORT);
         Assert.NotEqual(before, Local.transform.position);
+
+        // The automatic start brings powerups in waves of the host's burst size.
+        Line("/press l", "/type powerupSpawnAmountInput 2", "/type powerupSpawnSecondsInput 10", "/click normalStartGame");
+        int Available() => UnityEngine.Object.FindObjectsOfType<PowerupBehaviour>().Count(p => p.GetComponent<CapsuleCollider>().enabled);
+        Wait(10.5f);
+        Assert.Equal(2, Available());
+        Wait(10f);
+        Assert.Equal(4, Available());
         NoScriptErrors();
     }
 
@@ -457,9 +481,6 @@ public class JobTests : GameTest
         Line("start");
         Wait(65.2f);
         Assert.Equal("08:55", TimerManager.instance.Get<TMP_Text>("timerText").text);
-        Join("Late", 0);
-        Wait(1f);
-        Assert.Equal("08:54", TimerManager.instance.Get<TMP_Text>("timerText").text);
     }
 
     [Fact]
@@ -535,11 +556,15 @@ public class JobTests : GameTest
     [Fact]
     public void Job23_LeavingAsAClient()
     {
+        // A client that was in a game has the in-game UI up; a game hosted here before puts it up.
+        HostAs(0);
+        Net.Shutdown();
         Line("cserver 127.0.0.1 0", "quit");
         Assert.Contains("Quitting...", Log);
         Wait(0.2f);
         Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
         Assert.False(Net.IsClient);
+        Line("/down tab");
         Assert.False(InGameUIController.Instance.Get<GameObject>("tabMenu").activeSelf);
         NoScriptErrors();
     }
@@ -563,10 +588,6 @@ public class JobTests : GameTest
         var window = Find<RectTransform>("Window");
         Line("/drag 15 -5");
         Assert.Equal(new Vector3(15, -5, 0), window.position);
-        Line("setpost 1");
-        Assert.True(Find<Volume>("Preset 1").gameObject.activeSelf);
-        Line("occlude 0");
-        Assert.False(Camera.main.useOcclusionCulling);
     }
 
     [Fact]

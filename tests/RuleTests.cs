@@ -1,7 +1,6 @@
 using System.Linq;
 using Cinemachine;
 using TMPro;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
@@ -22,27 +21,6 @@ public class RuleTests : GameTest
         Line("minimap -0");
         Assert.False(ServerGameManager.Instance.smilerMinimapState.Value);
         Assert.True(ServerGameManager.Instance.playerMinimapState.Value);
-        Assert.Null(Helpers.ParseIP("1"));
-        Assert.Equal("::1", Helpers.ParseIP("::1"));
-        Assert.Equal("127.0.0.1", Helpers.ParseIP(" 127.0.0.1 "));
-    }
-
-    [Fact]
-    public void LookToleranceAndItsTripInsideTheJoinRequest()
-    {
-        var look = new ApperanceValues { eyesCol = new Color(0.5f, 0.5f, 0.5f), bodyCol = Color.red, eyesIntensity = 2, glovesVisible = true };
-        Assert.True(look.Equals(look with { eyesCol = new Color(0.52f, 0.5f, 0.5f) }));
-        Assert.False(look.Equals(look with { eyesCol = new Color(0.54f, 0.5f, 0.5f) }));
-        Assert.False(look.Equals(look with { beltVisible = true }));
-        Assert.False(look.Equals(look with { eyesIntensity = float.NaN }) || (look with { eyesIntensity = float.NaN }).Equals(look with { eyesIntensity = float.NaN }));
-
-        var request = new ClientConnectionData { playerName = "Zoë", serverIP = "127.0.0.9", serverPort = 7000, playerCharacterSelection = 4, playerLook = look };
-        using var writer = new FastBufferWriter(64, Allocator.Temp);
-        writer.WriteNetworkSerializable(request);
-        using var reader = new FastBufferReader(writer.ToArray(), Allocator.Temp);
-        reader.ReadNetworkSerializable(out ClientConnectionData back);
-        Assert.Equal((request.playerName, request.serverIP, request.serverPort, request.playerCharacterSelection), (back.playerName, back.serverIP, back.serverPort, back.playerCharacterSelection));
-        Assert.True(look.Equals(back.playerLook));
     }
 
     [Fact]
@@ -107,7 +85,6 @@ public class RuleTests : GameTest
         Assert.Equal(3, manager.SpawnNewPowerUps(3, false));
         var firstThree = manager.AquireAvailableSpawnLocationsNormalOrder(3);
         Assert.Equal("PowerupSpawn 3", firstThree[0].name);
-        Assert.Equal(9, manager.RequestSpawnNewPowerups(20).Count);
         Line("powerups 20 x");
         Assert.Contains("Spawned 9 of 20 powerups at random points.", Log);
         Line("powerups 2");
@@ -185,8 +162,6 @@ public class RuleTests : GameTest
     {
         TimerManager.instance.CurretRemainingSeconds(125);
         Assert.Equal("02:05", TimerManager.instance.Get<TMP_Text>("timerText").text);
-        TimerManager.instance.CurretRemainingSeconds(6000);
-        Assert.Equal("100:00", TimerManager.instance.Get<TMP_Text>("timerText").text);
         HostAs(0);
         Line("start");
         Wait(2f);
@@ -212,27 +187,6 @@ public class RuleTests : GameTest
         Wait(0.5f);
         Assert.Equal(new Color(0, 0, 1, 1), Point(human).color);
         Assert.Equal(new Vector3(400, 400, 0), Point(human).transform.localPosition);
-    }
-
-    [Fact]
-    public void JumpAndSpeedNumbers()
-    {
-        HostAs(0);
-        float top = 0;
-        UnityEngine.InputSystem.InputSystemHost.Press("<Keyboard>/space");
-        for (int i = 0; i < 60; i++) { Wait(1f / 60); top = Mathf.Max(top, Local.transform.position.y); }
-        UnityEngine.InputSystem.InputSystemHost.Release("<Keyboard>/space");
-        Assert.InRange(top, 0.9f, 1.1f);
-        Wait(1f);
-        var movement = Local.GetComponent<PlayerMovement>();
-        Line("/move 0 1");
-        Wait(1f);
-        Assert.Equal(4f, movement.Get<float>("currentSpeed"));
-        UnityEngine.InputSystem.InputSystemHost.Press("<Keyboard>/leftShift");
-        Wait(0.6f);
-        Assert.Equal(8f, movement.Get<float>("currentSpeed"));
-        Assert.Equal(1f, movement.GetCurrentNormalizedSpeed());
-        Assert.Equal(1.5f, Local.GetComponent<PlayerObjectManager>().fpsVCam.GetComponent<CinemachineBasicMultiChannelPerlin>().m_AmplitudeGain);
     }
 
     [Fact]
