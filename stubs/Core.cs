@@ -18,8 +18,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class ColorUsageAttribute : Attribute { public ColorUsageAttribute(bool alpha, bool hdr) { } }
     [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
+    public enum FindObjectsSortMode { None }
+    public enum FindObjectsInactive { Include }
     public enum Space { World, Self }
 
     /// <summary>Base of every engine object, with Unity's null rule: a destroyed object equals null.</summary>

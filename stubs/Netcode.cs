@@ -40,7 +40,7 @@ namespace Unity.Netcode
     [AttributeUsage(AttributeTargets.Method)] public class ServerRpcAttribute : Attribute { public bool RequireOwnership = true; }
     [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
     public enum SendTo { Owner, Server, Everyone, SpecifiedInParams }
-    public enum RpcTargetUse { Temp, Persistent }
+    public enum RpcTargetUse { Temp }
     public class BaseRpcTarget { }
     public static class RpcTarget { public static BaseRpcTarget Single(ulong id, RpcTargetUse use) => new(); }
     public struct RpcSendParams { public BaseRpcTarget Target; }
@@ -53,7 +53,7 @@ namespace Unity.Netcode
     }
 
     public interface INetworkSerializeByMemcpy { }
-    public enum NetworkVariableReadPermission { Everyone, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
     public enum NetworkVariableWritePermission { Server, Owner }
 
     public interface IReaderWriter
@@ -212,7 +212,7 @@ namespace Unity.Netcode
         public uint TickRate = 30;
     }
 
-    public enum SceneEventProgressStatus { None, Started, SceneNotLoaded, ServerOnlyAction, InvalidSceneName }
+    public enum SceneEventProgressStatus { Started, ServerOnlyAction }
 
     public class NetworkSceneManager
     {
