@@ -110,8 +110,11 @@ namespace UnityEngine
                 var swept = (new Vector3(MathF.Min(now.min.x, before.min.x), MathF.Min(now.min.y, before.min.y), MathF.Min(now.min.z, before.min.z)),
                              new Vector3(MathF.Max(now.max.x, before.max.x), MathF.Max(now.max.y, before.max.y), MathF.Max(now.max.z, before.max.z)));
                 foreach (var other in statics)
-                    if (!ignored.Contains((own, other)) && Overlap(swept, other.Bounds)
-                        && (!Overlap(before, other.Bounds) || Depth(now, other.Bounds) > Depth(before, other.Bounds))) return true;
+                {
+                    if (ignored.Contains((own, other))) continue;
+                    var b = other.Bounds;
+                    if (Overlap(swept, b) && (!Overlap(before, b) || Depth(now, b) > Depth(before, b))) return true;
+                }
             }
             return false;
         }
