@@ -3,7 +3,9 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
-/// The options menu; in game its close button hands back to the in-game UI.
+/// The options menu of the Lobby. It stays through the game hosted or joined from there, where its
+/// close button hands back to the in-game UI, which destroys it after the game; the next Lobby
+/// brings a new one.
 /// </summary>
 public class OptionsHandler : MonoBehaviour
 {
@@ -14,6 +16,7 @@ public class OptionsHandler : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     public void MakeOptionsForInGame(UnityAction closeAction)
