@@ -107,39 +107,43 @@ public class DebugController : MonoBehaviour
         });
         SET_AUDIO = new DebugCommand<string>("audio", "Enables audio", "audio <0/1>", (shouldActivate) =>
         {
-            bool activate = shouldActivate[0] == '1';
+            bool activate = shouldActivate.StartsWith('1');
             GenericGameSettings.Instance.AudioOn = activate;
         });
         ACTIVATE_OCCLUSION = new DebugCommand<string>("occlude", "Enable camera occlusion", "occlude <0/1>", (shouldActivate) =>
         {
-            bool activate = shouldActivate[0] == '1';
+            bool activate = shouldActivate.StartsWith('1');
             GenericGameSettings.Instance.CamOcclusionActivated = activate;
         });
         SET_ENABLE_CAM_SHAKE = new DebugCommand<string>("enableshake", "Enables camera shake", "enableshake <0/1>", (shouldActivate) =>
         {
-            bool activate = shouldActivate[0] == '1';
+            bool activate = shouldActivate.StartsWith('1');
             GenericGameSettings.Instance.EnableCamShake = activate;
         });
         SMILER_CLOSE = new DebugCommand<string>("seffect", "Show/hide smiler close effect", "seffect <0/1>", (shouldActivate) =>
         {
-            bool activate = shouldActivate[0] == '1';
+            bool activate = shouldActivate.StartsWith('1');
             GenericGameSettings.Instance.ShowSmilerEffect = activate;
         });
-        // Width and height are parsed with int.Parse, so a non-number or missing value throws and
-        // nothing is applied. An empty third argument throws on screenMode[0].
+        // A non-number or missing width or height is reported and nothing is applied.
         RES = new DebugCommand<string, string, string>("resolution", "Set Resolution", "resolution <width> <height> <fullscreen?0/1>", (width, height, screenMode) =>
         {
 
-            // Any first character other than '1' selects windowed mode.
-            bool activate = screenMode[0] == '1';
+            // Any first character other than '1', or none, selects windowed mode.
+            bool activate = screenMode.StartsWith('1');
+            if (!int.TryParse(width, out int w) || !int.TryParse(height, out int h))
+            {
+                AppendToOutputLog(width + "x" + height + " is an invalid resolution.");
+                return;
+            }
             // Applies the resolution first and then raises the event with the same values, so
             // listeners see the size that was set.
-            Screen.SetResolution(int.Parse(width), int.Parse(height), activate ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-            SharedEvents.instance.UpdateResoluton(int.Parse(width), int.Parse(height), activate);
+            Screen.SetResolution(w, h, activate ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+            SharedEvents.instance.UpdateResoluton(w, h, activate);
         });
         SHOW_FPS = new DebugCommand<string>("showfps", "Shows fps", "showfps <0/1>", (shouldActivate) =>
         {
-            bool activate = shouldActivate[0] == '1';
+            bool activate = shouldActivate.StartsWith('1');
             GenericGameSettings.Instance.ShowFPS = activate;
         });
         SET_FPS_CAP = new DebugCommand<string>("capfps", "Change the FPS cap", "capfps <-1/newFPSCap>", (fpscap) =>
@@ -207,34 +211,37 @@ public class DebugController : MonoBehaviour
         });
         SET_SHOW_PROTECTIVE_SHIELD = new DebugCommand<string>("setprot", "Show player shield effect? 0 means no", "setprot <0/1>", (yes) =>
         {
-            GenericGameSettings.Instance.ShowProtectiveLayers = yes[0] == '1';
+            GenericGameSettings.Instance.ShowProtectiveLayers = yes.StartsWith('1');
         });
         SET_INVINCIBLE = new DebugCommand<string>("setinv", "SERVER COMMAND - Make players invinsible? 0 means no", "setinv <0/1>", (yes) =>
         {
-            UserCommandCenter.instance.SetInvincibility(yes[0] == '1', out string msg, false);
+            UserCommandCenter.instance.SetInvincibility(yes.StartsWith('1'), out string msg, false);
             if (msg != null) AppendToOutputLog(msg);
         });
         SET_DEBUG_AIM = new DebugCommand<string>("setdebugaim", "Show aim direction? 0 means no", "setdebugaim <0/1>", (yes) =>
         {
-            GenericGameSettings.Instance.DebugAiming = yes[0] == '1';
+            GenericGameSettings.Instance.DebugAiming = yes.StartsWith('1');
         });
-        // The value is clamped to 0..10 after parsing, so "25" becomes 10; a non-number still
-        // throws.
+        // The value is clamped to 0..10 after parsing, so "25" becomes 10; a non-number is
+        // reported.
         SET_PHYS = new DebugCommand<string>("setphys", "Sets the physics profile", "setphys <0-10>", (val) =>
         {
-            GenericGameSettings.Instance.PhysicsProfile = Math.Clamp(int.Parse(val), 0, 10);
+            if (int.TryParse(val, out int phys)) GenericGameSettings.Instance.PhysicsProfile = Math.Clamp(phys, 0, 10);
+            else AppendToOutputLog(val + " is an invalid physics profile.");
         });
         SET_POST = new DebugCommand<string>("setpost", "Which post processing preset to use?", "setpost <0-3>", (yes) =>
         {
             // Unlike setphys this value is not clamped, so a number outside the listed 0-3 range
             // is passed on as is.
-            GenericGameSettings.Instance.UsePostProcessing = int.Parse(yes);
+            if (int.TryParse(yes, out int preset)) GenericGameSettings.Instance.UsePostProcessing = preset;
+            else AppendToOutputLog(yes + " is an invalid post processing preset.");
         });
         SET_SENS = new DebugCommand<string>("setsens", "Sets the aiming sensitivity", "setsens <new senestivity>", (sens) =>
         {
-            // float.Parse follows the current culture, so the decimal separator the user must type
+            // float.TryParse follows the current culture, so the decimal separator the user must type
             // depends on the machine.
-            GenericGameSettings.Instance.Sensitivity = float.Parse(sens);
+            if (float.TryParse(sens, out float sensitivity)) GenericGameSettings.Instance.Sensitivity = sensitivity;
+            else AppendToOutputLog(sens + " is an invalid sensitivity.");
         });
         SET_IP = new DebugCommand<string>("setip", "Sets the IP used for joining/hosting a game", "setip <newip>", (ip) =>
         {
@@ -365,7 +372,7 @@ public class DebugController : MonoBehaviour
         });
         SET_HIDE_TIMER = new DebugCommand<string>("hidetimer", "Hide game timer? 0 means no", "hidetimer <0/1>", (yes) =>
         {
-            GenericGameSettings.Instance.HideTimer = yes[0] == '1';
+            GenericGameSettings.Instance.HideTimer = yes.StartsWith('1');
             AppendToOutputLog(GenericGameSettings.Instance.HideTimer ? " Timer hidden." : "Timer visible.");
         });
 

@@ -40,9 +40,9 @@ public class EscapePointsManger : NetworkBehaviour
         // The count is limited to how many spawn points exist.
         n = Mathf.Clamp(n, 1, spawnPoints.Length);
         int takenCount = n;
-        // Shuffles the first n entries of spawnPoints in place, so the serialized array order
-        // changes.
-        for (; n > 0; n--)
+        // Shuffles every entry of spawnPoints in place, so the serialized array order changes and
+        // the last takenCount entries are a random choice.
+        for (n = spawnPoints.Length; n > 0; n--)
         {
             int k = Random.Range(0, n);
             var value = spawnPoints[k];

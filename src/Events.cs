@@ -306,11 +306,12 @@ public class EventPushInformer : MonoBehaviour
     public static EventPushInformer instance;
     void Awake()
     {
-        // A newer informer replaces the existing one, and only the old component is destroyed, not
-        // its GameObject.
+        // The first informer survives scene loads; a copy in a reloaded scene removes itself, so its
+        // listener is never added.
         if (instance != null )
         {
-            Destroy(instance);
+            Destroy(gameObject);
+            return;
         }
         instance = this;
         DontDestroyOnLoad(this.gameObject);

@@ -184,7 +184,8 @@ public class InGameUIController : MonoBehaviour
         IsUIAttached = true;
 
         // A fresh MapInput is created on each attach, so handlers from the last game, whose input
-        // DisablePostGame disabled, never fire twice.
+        // DisablePostGame disabled, never fire twice. The last game's asset is destroyed.
+        mapInput?.Dispose();
         mapInput = new MapInput();
         mapInput.MapControls.Enable();
 

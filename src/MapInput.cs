@@ -24,6 +24,7 @@ public class MapInput
 
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
+    public void Dispose() => Object.Destroy(asset);
 
     public MapControlsActions MapControls => new MapControlsActions(this);
 

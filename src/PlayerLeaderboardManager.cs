@@ -22,11 +22,11 @@ public class PlayerLeaderboardManager : MonoBehaviour
     private Dictionary<ulong, string> nameCache = new Dictionary<ulong, string>();
 
     /// <summary>
-    /// Resets the pool, so any rows created earlier are no longer tracked or hidden.
+    /// Keeps the pool, so rows created in an earlier game are reused.
     /// </summary>
     public void AttachUI()
     {
-        poolOfUIElements = new List<PlayerLeaderboardEntry>();
+        poolOfUIElements ??= new List<PlayerLeaderboardEntry>();
         ServerPlayerStatsController.instance.playerStatusChange.AddListener(RecieveNewData);
     }
 
@@ -42,6 +42,8 @@ public class PlayerLeaderboardManager : MonoBehaviour
         {
             a.gameObject.SetActive(false);
         }
+        // Client ids are reused by the next game's players, so their names are looked up anew.
+        nameCache.Clear();
         
         ServerPlayerStatsController.instance.playerStatusChange.RemoveAllListeners();
     }

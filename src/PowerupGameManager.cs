@@ -88,9 +88,9 @@ public class PowerupGameManager : NetworkBehaviour
 
         //generate powertypes ahead of time
         var types = new PowerupEntry[availableLocations.Count];
-        // A fixed seed resets the global Unity random state on every call, so each wave draws the
-        // same type sequence.
-        var powerupSelector = powerupList.GetSelectorInstance(1);
+        // The seed is drawn from the global Unity random state, so each wave draws its own type
+        // sequence and the state goes on from there.
+        var powerupSelector = powerupList.GetSelectorInstance(UnityEngine.Random.Range(int.MinValue, int.MaxValue));
 
         for (int i = 0; i < types.Length; i++) {
             types[i] = powerupSelector.GetNext();

@@ -91,6 +91,7 @@ public class ServerCommandController : MonoBehaviour
         gameLengthInput.onEndEdit.RemoveAllListeners();
         customizationToggle.onValueChanged.RemoveAllListeners();
         joinApprovalToggle.onValueChanged.RemoveAllListeners();
+        PowerUpsToggle.onValueChanged.RemoveAllListeners();
         keysToSpawnCount.onEndEdit.RemoveAllListeners();
         powerupSlotsBackroomerInput.onEndEdit.RemoveAllListeners();
         powerupSlotsSmilerInput.onEndEdit.RemoveAllListeners();
@@ -101,6 +102,7 @@ public class ServerCommandController : MonoBehaviour
         invincibleBackroomerToggle.onValueChanged.RemoveAllListeners();
 
         normalStartGame.onClick.RemoveAllListeners();
+        startGame.onClick.RemoveAllListeners();
         respawnPlayers.onClick.RemoveAllListeners();
         teleportPlayers.onClick.RemoveAllListeners();
         spawnPowerUps.onClick.RemoveAllListeners();

@@ -146,14 +146,14 @@ public class ServerPlayerStatsController : NetworkBehaviour
     public void ClientConnectedEvent(ulong clientId)
     {
         PlayerServerLeaderboardData clientData;
-        // If AppendNewData has not run for this client, clientData keeps default values and the
-        // entry counts under selection 0.
+        // If AppendNewData has not run for this client, clientData keeps default values: the entry
+        // counts under selection 0 with an empty name.
         playersData.TryGetValue(clientId, out clientData);
         PlayerLeaderboardDataSynchronize playerData = new PlayerLeaderboardDataSynchronize
         {
             clientId = clientId,
             characterSelectionIndex = clientData.selection,
-            name = new FixedString64Bytes(clientData.name)
+            name = new FixedString64Bytes(clientData.name ?? "")
         };
         playersPersistantData.Add(playerData);
     }

@@ -12,6 +12,7 @@ public class ServerTimeSynchronizer : NetworkBehaviour
     /// </summary>
     public NetworkVariable<int> gameLength = new NetworkVariable<int>(600, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
     private ExecuteOnce gameTerminationSignal;
+    private System.Action<ulong> lateJoinSync;
 
     public void ServerGameStart(int gameLengthSeconds, UnityAction timeoutSignal)
     {
@@ -34,8 +35,8 @@ public class ServerTimeSynchronizer : NetworkBehaviour
         if (IsServer)
         {
             // Clients joining after the start get the server's recorded start time. Before the
-            // start there is nothing to send.
-            NetworkManager.OnClientConnectedCallback += (id) =>
+            // start there is nothing to send. The handler is removed again at despawn.
+            NetworkManager.OnClientConnectedCallback += lateJoinSync = (id) =>
             {
                 if (ServerGameManager.Instance.hasGameStarted.Value)
                 {
@@ -43,6 +44,11 @@ public class ServerTimeSynchronizer : NetworkBehaviour
                 }
             };
         }
+    }
+
+    public override void OnNetworkDespawn()
+    {
+        if (lateJoinSync != null) NetworkManager.OnClientConnectedCallback -= lateJoinSync;
     }
 
     [Rpc(SendTo.SpecifiedInParams)]

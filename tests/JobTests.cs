@@ -451,6 +451,17 @@ public class JobTests : GameTest
     public void Job17_EscapeEndsTheRound()
     {
         HostAs(0);
+        // Each world draws its zones from all the spawn points, so fewer than all of them do not
+        // always end with the last spawn point.
+        var lastOfFewer = new System.Collections.Generic.List<string>();
+        for (int world = 0; world < 16; world++)
+        {
+            Line("cw");
+            Wait(0.1f);
+            var selected = EscapePointsManger.Instance.selectedEscapePoints;
+            if (selected.Count < 7) lastOfFewer.Add(selected.Last().name);
+        }
+        Assert.Contains(lastOfFewer, name => name != "EscapeSpawns 6");
         Line("cw");
         Wait(0.5f);
         Line("start", "spawnend");
@@ -558,6 +569,8 @@ public class JobTests : GameTest
     {
         // A client that was in a game has the in-game UI up; a game hosted here before puts it up.
         HostAs(0);
+        Join("Bob", 0);
+        Wait(0.6f);
         Net.Shutdown();
         Line("cserver 127.0.0.1 0", "quit");
         Assert.Contains("Quitting...", Log);
@@ -566,6 +579,19 @@ public class JobTests : GameTest
         Assert.False(Net.IsClient);
         Line("/down tab");
         Assert.False(InGameUIController.Instance.Get<GameObject>("tabMenu").activeSelf);
+        Line("/up tab");
+
+        // The next game's host panel and leaderboard start clean: each control acts once, and a
+        // reused client id shows its new player's name.
+        HostAs(0);
+        ulong cat = Join("Cat", 0);
+        Line("/press l");
+        Wait(0.6f);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<PlayerLeaderboardEntry>(), r => r.clientID == cat && r.Get<TMP_Text>("nameTXT").text == "Cat");
+        output.Clear();
+        Line("/toggle PowerUpsToggle 0", "/click startGame");
+        Assert.Single(output, l => l.Contains("Powerups Spawn deactivated."));
+        Assert.DoesNotContain("The game was already started.", Log);
         NoScriptErrors();
     }
 

@@ -83,10 +83,14 @@ public class RuleTests : GameTest
         Wait(0.5f);
         var manager = PowerupGameManager.instance;
         Assert.Equal(3, manager.SpawnNewPowerUps(3, false));
+        int afterOneWave = Random.Range(0, int.MaxValue);
+        Assert.Equal(3, manager.SpawnNewPowerUps(3, false));
+        // Each wave draws its own types, so the shared random state is not set back to one seed.
+        Assert.NotEqual(afterOneWave, Random.Range(0, int.MaxValue));
         var firstThree = manager.AquireAvailableSpawnLocationsNormalOrder(3);
-        Assert.Equal("PowerupSpawn 3", firstThree[0].name);
+        Assert.Equal("PowerupSpawn 6", firstThree[0].name);
         Line("powerups 20 x");
-        Assert.Contains("Spawned 9 of 20 powerups at random points.", Log);
+        Assert.Contains("Spawned 6 of 20 powerups at random points.", Log);
         Line("powerups 2");
         Assert.Contains("Spawned 0 of 2 powerups", Log);
         Line("powerups many");
