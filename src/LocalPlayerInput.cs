@@ -53,7 +53,9 @@ public class LocalPlayerInput : MonoBehaviour
     private void OnEnable()
     {
         // A new input asset is built on each enable, and OnEnable is the only place it is created,
-        // so the aim lock methods need the component to have been enabled first.
+        // so the aim lock methods need the component to have been enabled first. The asset of the
+        // last enable is destroyed.
+        _playerInput?.Dispose();
         _playerInput = new MyPlayerInput();
         _playerInput.Enable();
 
@@ -80,8 +82,8 @@ public class LocalPlayerInput : MonoBehaviour
         _playerInput.Game.Interact.canceled += ctx => isPressingInteract = false;
         _playerInput.Game.Attack.started += ctx => { AttackPressed.Invoke(); };
         _playerInput.Game.Emote.started += ctx => { EmotePressed.Invoke(); };
-        _playerInput.Game.RunLock.started += ctx => { isRunLocked = true; };
-        _playerInput.Game.RunLock.canceled += ctx => { isRunLocked = false; };
+        _playerInput.Game.RunLock.started += ctx => { isRunLocked = true; RunLockPressed.Invoke(); };
+        _playerInput.Game.RunLock.canceled += ctx => { isRunLocked = false; RunLocReleased.Invoke(); };
         allowMobileAimInput = true;
     }
 

@@ -38,7 +38,10 @@ public class LocalWallVisionActivator : MonoBehaviour
     {
         foreach (var item in targets)
         {
-            item.ActivateWallVisionMat(false);
+            if (item != null)
+            {
+                item.ActivateWallVisionMat(false);
+            }
         }
     }
 }

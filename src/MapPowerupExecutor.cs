@@ -10,6 +10,7 @@ public class MapPowerupExecutor : PowerupExecuter
             if (GetComponentInParent<PlayerNetworkStateManager>().IsSmiler == true)
             {
                 MapController.Instance.showAllPlayers = false;
+                MapController.Instance.ActivateSystem(ServerGameManager.Instance.smilerMinimapState.Value);
             }
             else
             {

@@ -33,6 +33,7 @@ public class MyPlayerInput
 
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
+    public void Dispose() => Object.Destroy(asset);
 
     public GameActions Game => new GameActions(this);
 

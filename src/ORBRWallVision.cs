@@ -16,7 +16,7 @@ public class ORBRWallVision : WallVisionTarget
 
         if(shouldActivate)
         {
-            originalBodyMaterial = body.materials[bodyMatIndex];
+            originalBodyMaterial = body.sharedMaterials[bodyMatIndex];
             SetMaterialAtIndex(bodyMatIndex, materialToActivate);
         }
         else
@@ -27,8 +27,8 @@ public class ORBRWallVision : WallVisionTarget
 
     void SetMaterialAtIndex(int index, Material newMat)
     {
-        Material[] mats = body.materials;
+        Material[] mats = body.sharedMaterials;
         mats[index] = newMat;
-        body.materials = mats;
+        body.sharedMaterials = mats;
     }
 }

@@ -267,6 +267,10 @@ public class PlayerMovement : MonoBehaviour
         int emoteNo = currentEmote++ % 2;   //LAZY
         _animator.SetFloat(h_EmoteCount, emoteNo);
         _animator.SetTrigger(h_Emote);
+        // The trigger is taken on the animator's next update; until the transition into the emote
+        // ends, the current state is still the one it leaves.
+        yield return null;
+        yield return new WaitWhile(() => _animator.IsInTransition(0));
         yield return new WaitWhile(() => _animator.GetCurrentAnimatorStateInfo(0).normalizedTime <= 1.0f);
         IsEmoting = false;
     }

@@ -226,6 +226,8 @@ public partial class PlayerMovementAudioManager : NetworkBehaviour
 
         if (jump == false)
             jumpEventsSource.PlayOneShot(landClips[Random.Range(0, landClips.Length)]);
+        else
+            jumpEventsSource.PlayOneShot(jumpClips[Random.Range(0, jumpClips.Length)]);
     }
 
     /// <summary>

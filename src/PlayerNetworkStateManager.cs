@@ -18,6 +18,7 @@ public class PlayerNetworkStateManager : NetworkBehaviour
     }
     public bool IsSelf => IsOwner;
     public bool IsAlive => !IsDead.Value;
+    private UnityAction<bool, bool> protectiveLayersSettingListener;
 
     /// <summary>
     /// Called on network spawn; The active player/client as well as the remote players
@@ -30,17 +31,22 @@ public class PlayerNetworkStateManager : NetworkBehaviour
         }
         if (GenericGameSettings.Instance) 
         {
-            GenericGameSettings.Instance.ShowProtectiveLayersValueChanged.AddListener((bool oldVal, bool newVal) => {
+            // Removed again at despawn.
+            GenericGameSettings.Instance.ShowProtectiveLayersValueChanged.AddListener(protectiveLayersSettingListener = (bool oldVal, bool newVal) => {
                 ShowProtectiveLayers(newVal && IsAlive && IsInvincible.Value); 
                 });
             ShowProtectiveLayers(GenericGameSettings.Instance.ShowProtectiveLayers && IsAlive && IsInvincible.Value);
         }
         IsInvincible.OnValueChanged += (bool oldVal, bool newVal) => {
-            ShowProtectiveLayers(GenericGameSettings.Instance.ShowProtectiveLayers & newVal); 
+            ShowProtectiveLayers(GenericGameSettings.Instance && GenericGameSettings.Instance.ShowProtectiveLayers && newVal && IsAlive); 
         };
         IsDead.OnValueChanged += (bool oldVal, bool newVal) => {
-            ShowProtectiveLayers(!newVal && GenericGameSettings.Instance.ShowProtectiveLayers && IsInvincible.Value); 
+            ShowProtectiveLayers(!newVal && GenericGameSettings.Instance && GenericGameSettings.Instance.ShowProtectiveLayers && IsInvincible.Value); 
         };
+    }
+    public override void OnNetworkDespawn()
+    {
+        if (GenericGameSettings.Instance) GenericGameSettings.Instance.ShowProtectiveLayersValueChanged.RemoveListener(protectiveLayersSettingListener);
     }
     public void ShowProtectiveLayers(bool shouldShow){
         if(IsOwner || !IsKillable())

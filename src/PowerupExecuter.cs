@@ -48,12 +48,14 @@ public abstract class PowerupExecuter : NetworkBehaviour
 
     public override void OnNetworkObjectParentChanged(NetworkObject parentNetworkObject)
     {
+        // The last owner's handler is removed, so only the current owner drives this powerup.
+        if (ownerNetworkState)
+            ownerNetworkState.IsDead.OnValueChanged -= NewAliveState;
         if (parentNetworkObject != null)
         {
             Debug.Log("Owner ID:" + parentNetworkObject.OwnerClientId.ToString());
             ownerNetworkState = parentNetworkObject.GetComponent<PlayerNetworkStateManager>();
-            // Unsubscribed again in OnNetworkDespawn; a second reparent would add a second
-            // handler.
+            // Unsubscribed again in OnNetworkDespawn.
             ownerNetworkState.IsDead.OnValueChanged += NewAliveState;
         }
     }

@@ -57,8 +57,9 @@ public class SafeArea : NetworkBehaviour
         if (player)
         {
             PlayerNetworkStateManager playerState = player.GetComponent<PlayerNetworkStateManager>();
-            playerState.SetIsInvincible(false);
             protectedPlayers.Remove(playerState);
+            // Invincibility stays while another of the player's colliders is still inside.
+            if (!protectedPlayers.Contains(playerState)) playerState.SetIsInvincible(false);
         }
     }
 

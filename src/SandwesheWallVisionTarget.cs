@@ -22,7 +22,7 @@ public class SandwesheWallVisionTarget : WallVisionTarget
         if (shouldActivate) {
             // Cached so deactivation can restore it; activating twice in a row would cache the
             // swapped material.
-            originalBodyMaterial = body.materials[bodyMatIndex];
+            originalBodyMaterial = body.sharedMaterials[bodyMatIndex];
             SetMaterialAtIndex(bodyMatIndex, materialToActivate);
         } else {
             SetMaterialAtIndex(bodyMatIndex, originalBodyMaterial);
@@ -32,9 +32,9 @@ public class SandwesheWallVisionTarget : WallVisionTarget
     private void SetMaterialAtIndex(int index, Material newMat) {
         // Renderer.materials returns a copy, so the array must be assigned back for the change to
         // apply.
-        var mats = body.materials;
+        var mats = body.sharedMaterials;
         mats[index] = newMat;
-        body.materials = mats;
+        body.sharedMaterials = mats;
     }
 
 }

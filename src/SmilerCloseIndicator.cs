@@ -86,10 +86,11 @@ public class SmilerCloseIndicator : MonoBehaviour
             StartCoroutine(UpdateEffectValues());
         }
 
-        // The listeners are added on every call, so calling StartScanning repeatedly stacks up
-        // duplicate UpdateCam calls.
-        ServerGameManager.Instance.sceneLoad.AddListener(() => UpdateCam());
-        ServerGameManager.Instance.sceneUnload.AddListener(() => UpdateCam());
+        // The listeners of an earlier call are removed first, so UpdateCam runs once per event.
+        ServerGameManager.Instance.sceneLoad.RemoveListener(UpdateCam);
+        ServerGameManager.Instance.sceneUnload.RemoveListener(UpdateCam);
+        ServerGameManager.Instance.sceneLoad.AddListener(UpdateCam);
+        ServerGameManager.Instance.sceneUnload.AddListener(UpdateCam);
         
         UpdateCam();
     }

@@ -20,7 +20,7 @@ public class SmilerWallVisionTarget : WallVisionTarget
         body.allowOcclusionWhenDynamic = !shouldActivate;
         if (shouldActivate) {
             // Caches the current material for restoring on deactivate.
-            originalBodyMaterial = body.materials[bodyMatIndex];
+            originalBodyMaterial = body.sharedMaterials[bodyMatIndex];
             SetMaterialAtIndex(bodyMatIndex, materialToActivate);
         } else {
             SetMaterialAtIndex(bodyMatIndex, originalBodyMaterial);
@@ -29,9 +29,9 @@ public class SmilerWallVisionTarget : WallVisionTarget
 
     private void SetMaterialAtIndex(int index, Material newMat) {
         // The materials array is a copy and must be reassigned.
-        var mats = body.materials;
+        var mats = body.sharedMaterials;
         mats[index] = newMat;
-        body.materials = mats;
+        body.sharedMaterials = mats;
     }
 
 }

@@ -19,12 +19,13 @@ public class SpectateController : MonoBehaviour
     [SerializeField] SpectateInput spectateInput;
 
     /// <summary>
-    /// Created here rather than in Start because Start subscribes to these actions.
+    /// Created here rather than in Start because Start subscribes to these actions. It is created
+    /// once, so enabling again keeps those subscriptions.
     /// </summary>
     private void OnEnable()
     {
         // Enable the "Spectator" Action Map
-        spectateInput = new SpectateInput();
+        spectateInput ??= new SpectateInput();
         spectateInput.Spectator.Enable();
     }
 

@@ -183,6 +183,7 @@ public class SpectatorMovement : MonoBehaviour
         currentInputSpeed = currentInputSpeed + moveAddendum;
         currentInputSpeed.x = Mathf.Clamp(currentInputSpeed.x, -maxSpeed, maxSpeed);
         currentInputSpeed.z = Mathf.Clamp(currentInputSpeed.z, -maxSpeed, maxSpeed);
+        currentInputSpeed.y = Mathf.Clamp(currentInputSpeed.y, -maxSpeed, maxSpeed);
 
 
 

@@ -38,7 +38,7 @@ namespace UnityEngine
         [SerializeField] Material[] shared = { new Material("Default") };
         bool instanced;
         public bool allowOcclusionWhenDynamic = true;
-        /// <summary>Host side: the renderer's assets before any per-renderer copy is made.</summary>
+        /// <summary>The renderer's materials as they are, without making per-renderer copies.</summary>
         public Material[] sharedMaterials { get => shared; set { shared = value; instanced = false; } }
         void Instance() { if (!instanced) { shared = shared.Select(m => m == null ? null : new Material(m)).ToArray(); instanced = true; } }
         /// <summary>Reading gives this renderer's own copies, as in Unity.</summary>
@@ -91,6 +91,8 @@ namespace UnityEngine
         public bool IsTriggerSet(int id) => parameters.TryGetValue(id, out var v) && v is bool b && b;
         public float GetLayerWeight(int layer) => layers.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
         public void SetLayerWeight(int layer, float w) => layers[layer] = w;
+        /// <summary>A trigger starts its state at once here, so no transition is ever under way.</summary>
+        public bool IsInTransition(int layer) => false;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new() { normalizedTime = (Time.time - stateStart) / clipLength, length = clipLength };
     }
 

@@ -55,6 +55,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction a) => Add(a);
+        public void RemoveListener(UnityAction a) => Remove(a);
         public void Invoke() { Fire(); foreach (UnityAction a in Live()) a(); }
     }
     [Serializable]

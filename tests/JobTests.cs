@@ -273,6 +273,7 @@ public class JobTests : GameTest
         for (int i = 0; i < 60; i++) { Wait(1f / 60); top = Mathf.Max(top, Local.transform.position.y); }
         Line("/up space");
         Assert.InRange(top, 0.9f, 1.1f);
+        Assert.Contains(Find<AudioSource>("JumpEvents").oneShots, clip => clip.name == "Jump");
         Wait(1f);
         Line("/down c");
         Wait(0.5f);
@@ -444,6 +445,12 @@ public class JobTests : GameTest
         Line("/hold w 1", "/hold space 0.5");
         Assert.True(Local.transform.position.z > 1);
         Assert.True(Local.transform.position.y > 3);
+        // Rising is capped at the walking speed, 8 m/s, however long jump is held.
+        Line("/down space");
+        Wait(2f);
+        float risen = Local.transform.position.y;
+        Wait(1f);
+        Assert.InRange(Local.transform.position.y - risen, 7.5f, 8.1f);
         NoScriptErrors();
     }
 
