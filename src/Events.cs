@@ -306,12 +306,11 @@ public class EventPushInformer : MonoBehaviour
     public static EventPushInformer instance;
     void Awake()
     {
-        // The first informer survives scene loads; a copy in a reloaded scene removes itself, so its
-        // listener is never added.
+        // A newer informer replaces the existing one, whose GameObject is destroyed with it, so a
+        // clean-up it was still waiting on is stopped.
         if (instance != null )
         {
-            Destroy(gameObject);
-            return;
+            Destroy(instance.gameObject);
         }
         instance = this;
         DontDestroyOnLoad(this.gameObject);
@@ -320,6 +319,12 @@ public class EventPushInformer : MonoBehaviour
     private void Start()
     {
         SharedEvents.instance.UpdateResolution.AddListener(ResolutionChange);
+    }
+
+    void OnDestroy()
+    {
+        if (SharedEvents.instance != null)
+            SharedEvents.instance.UpdateResolution.RemoveListener(ResolutionChange);
     }
 
     public void ResolutionChange(int width, int height, bool fullscreen)

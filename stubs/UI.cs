@@ -76,6 +76,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> a) => Add(a);
+        public void RemoveListener(UnityAction<T0, T1, T2> a) => Remove(a);
         public void Invoke(T0 x, T1 y, T2 z) { Fire(x, y, z); foreach (UnityAction<T0, T1, T2> a in Live()) a(x, y, z); }
     }
 }

@@ -599,6 +599,9 @@ public class JobTests : GameTest
         Line("/toggle PowerUpsToggle 0", "/click startGame");
         Assert.Single(output, l => l.Contains("Powerups Spawn deactivated."));
         Assert.DoesNotContain("The game was already started.", Log);
+        // The clean-up's later check for the Lobby went with the informer the new Lobby replaced.
+        Wait(5f);
+        Assert.Equal("NetworkLobby", SceneManager.GetActiveScene().name);
         NoScriptErrors();
     }
 
