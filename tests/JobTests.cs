@@ -328,6 +328,8 @@ public class JobTests : GameTest
         HostAs(0);
         Line("cw");
         Wait(0.5f);
+        // A fixed draw, so the first powerup on the walk is one a Backroomer takes.
+        UnityEngine.Random.InitState(1);
         Line("powerups 5 f", "/look 540 0", "/hold w 4.2");
         Wait(1.5f);
         var controller = Local.GetComponent<PlayerPowerupController>();
