@@ -70,9 +70,8 @@ public class BodyColorManager : MonoBehaviour
     {
         // Emission scales with the square of the intensity, e.g. intensity 2 gives 4 × eyesCol and
         // 0.5 gives 0.25 ×. The alpha is left at the Color constructor's default of 1.
-        float broom = cA.eyesIntensity;
-        float mmm = broom * broom;
-        Color eyesBaseColor = new Color(cA.eyesCol.r * mmm, cA.eyesCol.g * mmm, cA.eyesCol.b * mmm);
+        float intensitySquared = cA.eyesIntensity * cA.eyesIntensity;
+        Color eyesBaseColor = new Color(cA.eyesCol.r * intensitySquared, cA.eyesCol.g * intensitySquared, cA.eyesCol.b * intensitySquared);
         eyesMat.SetColor("_BaseColor", cA.eyesCol);
         eyesMat.SetColor("_EmissionColor", eyesBaseColor);
         maskMat.SetColor("_BaseColor", cA.maskCol);

@@ -30,7 +30,7 @@ public class MapController : MonoBehaviour
     [Header("Runtime")] [SerializeField] Dictionary<GameObject, PlayerObjectManager> pointsToPlayers = new ();
     [SerializeField] private Dictionary<PlayerObjectManager,(Vector3,float)> playerLastValues = new ();
     [SerializeField] private Dictionary<PlayerObjectManager,(Vector3,float)> playerTargetValues = new ();
-    [SerializeField] Queue<GameObject> unUnusedPointsPool= new ();
+    [SerializeField] Queue<GameObject> unusedPointsPool= new ();
 
     public bool showKeys;
     public bool showAllPlayers;
@@ -96,7 +96,7 @@ public class MapController : MonoBehaviour
             nulls.ForEach(item =>
             {
                 pointsToPlayers.Remove(item);
-                unUnusedPointsPool.Enqueue(item);
+                unusedPointsPool.Enqueue(item);
             });
 
             //Add the new added players 
@@ -105,9 +105,9 @@ public class MapController : MonoBehaviour
                 if (!pointsToPlayers.ContainsValue(playerObjectManager))
                 {
                     //Reuse only if there are left over
-                    if (unUnusedPointsPool.Count > 0)
+                    if (unusedPointsPool.Count > 0)
                     {
-                        GameObject point = unUnusedPointsPool.Dequeue();
+                        GameObject point = unusedPointsPool.Dequeue();
                         pointsToPlayers.Add(point, playerObjectManager);
                     }
                     else
@@ -131,7 +131,7 @@ public class MapController : MonoBehaviour
         while (true)
         {
             //Hide the non-used points
-            foreach (GameObject item in  unUnusedPointsPool)
+            foreach (GameObject item in  unusedPointsPool)
             {
                 item.transform.localPosition = defaultPosition;
                 item.GetComponent<Image>().color =defaultColor;

@@ -49,11 +49,11 @@ public partial class PlayerPowerupController : NetworkBehaviour
     {
         if (IsOwner)
         {
-            GetComponent<PlayerNetworkStateManager>().IsDead.OnValueChanged += (old, ne) =>
+            GetComponent<PlayerNetworkStateManager>().IsDead.OnValueChanged += (old, isDead) =>
             {
-                var temp = ne == false;
-                localUIPowerup.gameObject.SetActive(temp);
-                IsSystemBlocked = temp;
+                var isAlive = isDead == false;
+                localUIPowerup.gameObject.SetActive(isAlive);
+                IsSystemBlocked = isAlive;
             };
 
             localUIPowerup = Instantiate(powerupUIPrefab).GetComponent<PowerupUIManager>();
@@ -153,8 +153,8 @@ public partial class PlayerPowerupController : NetworkBehaviour
             return true;
         }
 
-        var state = GetComponent<PlayerNetworkStateManager>().IsSmiler;
-        if(state == false)
+        var isSmiler = GetComponent<PlayerNetworkStateManager>().IsSmiler;
+        if(isSmiler == false)
         {
             if(type == PowerupType.WALL_VISION)
             {
