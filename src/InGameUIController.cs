@@ -67,10 +67,10 @@ public class InGameUIController : MonoBehaviour
             // 1920x1080 area inside the stats tab. The timer is then only visible while that tab
             // is open.
             timerCanvas.transform.SetParent(tabMenu.transform, false);
-            timerCanvas.transform.localScale = new Vector3(1, 1, 1);
+            timerCanvas.transform.localScale = Vector3.one;
             timerCanvas.GetComponent<RectTransform>().anchorMax = new Vector2(0.5f, 0.5f);
             timerCanvas.GetComponent<RectTransform>().anchorMin = new Vector2(0.5f, 0.5f);
-            timerCanvas.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+            timerCanvas.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
             timerCanvas.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
         }
         else

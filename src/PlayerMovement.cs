@@ -311,9 +311,8 @@ public class PlayerMovement : MonoBehaviour
 
             _animator.SetBool(h_IsCrouching, pCrouch);
             isCrouching = pCrouch;
-            var t = CrouchTask(pCrouch, false);
-            crouchRunningTask = t;
-            StartCoroutine(t);
+            crouchRunningTask = CrouchTask(pCrouch, false);
+            StartCoroutine(crouchRunningTask);
         }
     }
 

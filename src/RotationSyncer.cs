@@ -9,7 +9,7 @@ public class RotationSyncer : NetworkBehaviour
     [SerializeField] private float rotateSpeed = 30f;
     private float tickRate;
     private void Awake() {
-        tickRate = (float)NetworkManager.Singleton.NetworkTickSystem.TickRate;
+        tickRate = NetworkManager.Singleton.NetworkTickSystem.TickRate;
     }
     public override void OnNetworkSpawn()
     {
